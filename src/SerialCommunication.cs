@@ -8,8 +8,49 @@ namespace JALLETEC
     /// Sends one request and reads one reply: a single 0xE5 acknowledgement, a 5-byte short frame,
     /// or a checksum-verified long frame.
     /// </summary>
-    public class SerialCommunication
+    public class SerialCommunication : IDisposable
     {
+        /// <summary>
+        /// The port opened by OpenPort, or null before it and after ClosePort.
+        /// </summary>
+        public SerialPort CurrentPort { get; private set; }
+
+        /// <summary>
+        /// Opens an M-Bus port with 8 data bits, even parity, one stop bit and 2500 ms timeouts.
+        /// Returns false when the port cannot be opened.
+        /// </summary>
+        public bool OpenPort(string portName, int baudRate)
+        {
+            ClosePort();
+            SerialPort port = new SerialPort(portName, baudRate, Parity.Even, 8, StopBits.One);
+            port.ReadTimeout = 2500;
+            port.WriteTimeout = 2500;
+            try
+            {
+                port.Open();
+            }
+            catch (Exception)
+            {
+                port.Dispose();
+                return false;
+            }
+            CurrentPort = port;
+            return true;
+        }
+
+        public void ClosePort()
+        {
+            if (CurrentPort == null) return;
+            if (CurrentPort.IsOpen) CurrentPort.Close();
+            CurrentPort.Dispose();
+            CurrentPort = null;
+        }
+
+        public void Dispose()
+        {
+            ClosePort();
+        }
+
         public byte[] SendAndReceiveData(SerialPort port, byte[] txBuffer)
         {
             if (port == null || !port.IsOpen)

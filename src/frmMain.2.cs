@@ -82,7 +82,7 @@ namespace JALLETEC
             // Progress captures the UI synchronization context here, on the UI thread, so every
             // Report action runs on the UI thread. Report posts the action and returns at once,
             // and the actions run in the order they were posted.
-            var progress = new Progress<Action>(action => action());
+            IProgress<Action> progress = new Progress<Action>(action => action());
 
             try
             {

@@ -35,12 +35,12 @@ namespace JALLETEC
 
             Cursor.Current = Cursors.WaitCursor;
             // Kolon isimleri GridView1 DataTable elemanlarına göre tespit edilir
-            string serialColumnName = Properties.Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
             // Both spellings are looked up exactly as the column names appear in dt.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Properties.Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
 
             // Detay Tablosu Hazırlığı
             DataTable dtDetay = new DataTable();
@@ -85,7 +85,7 @@ namespace JALLETEC
             // Created on the UI thread, so every Report runs its action there. All grid and
             // DataTable access from the worker goes through it, because both tables are bound to
             // grids.
-            var progress = new Progress<Action>(action => action());
+            IProgress<Action> progress = new Progress<Action>(action => action());
             
             try 
             {
@@ -184,7 +184,7 @@ namespace JALLETEC
                                     
                                     progress.Report(() =>
                                     {
-                                        if (Properties.Settings.Default.language == 0)
+                                        if (Settings.Default.language == 0)
                                         {
                                             row[dataColumnName] = deneme == 1 ? "Okunuyor..." : $"Okunuyor (Deneme {deneme})...";
                                             gridView1.RefreshRow(rowHandle);
@@ -228,7 +228,7 @@ namespace JALLETEC
                                             byte[] selectFrame = MBusFrameBuilder.CreateSelectionFrame(serialNo);
                                             progress.Report(() => 
                                             { 
-                                                if (Properties.Settings.Default.language == 0)
+                                                if (Settings.Default.language == 0)
                                                     LogHaberlesme(rchHexKod, $"TX-buffer (Deneme {deneme}):", selectFrame, Color.Blue);
                                                 else
                                                     LogHaberlesme(rchHexKod, $"TX-buffer (Try Count {deneme}):", selectFrame, Color.Blue);
@@ -237,7 +237,7 @@ namespace JALLETEC
                                             
                                             progress.Report(() => 
                                             { 
-                                                if (Properties.Settings.Default.language == 0)
+                                                if (Settings.Default.language == 0)
                                                     LogHaberlesme(rchHexKod, $"RX-buffer (Deneme {deneme}):", ackResponse, Color.Green);
                                                 else
                                                     LogHaberlesme(rchHexKod, $"RX-buffer (Try Count {deneme}):", ackResponse, Color.Green);
@@ -352,7 +352,7 @@ namespace JALLETEC
                                         sonHataMesaji = ex.Message;
                                         progress.Report(() => 
                                         { 
-                                            if (Properties.Settings.Default.language == 0)
+                                            if (Settings.Default.language == 0)
                                                 LogHaberlesme(rchHexKod, $"Deneme {deneme} Hatası: {ex.Message}", null, Color.Red); 
                                             else
                                                 LogHaberlesme(rchHexKod, $"Try {deneme} Error: {ex.Message}", null, Color.Red); 
@@ -387,7 +387,7 @@ namespace JALLETEC
                             catch (Exception ex)
                             {
                                 string hataStr;
-                                bool isTr = Properties.Settings.Default.language == 0;
+                                bool isTr = Settings.Default.language == 0;
 
                                 // The tries catch their own exceptions, so this mostly handles
                                 // failures from Open and the setup before it. IOException and
@@ -446,7 +446,7 @@ namespace JALLETEC
                 }
                 else
                 {
-                    if (Properties.Settings.Default.language == 0)
+                    if (Settings.Default.language == 0)
                         lblStatus.Text = string.Format("Seçilen {0} adet sayaçtan {1} tanesi başarıyla okundu.", toplamSecilen, basariliSayac);
                     else
                         lblStatus.Text = string.Format("Selected {0} meters processed, {1} read successfully.", toplamSecilen, basariliSayac);
@@ -472,12 +472,12 @@ namespace JALLETEC
         private void frmMain_FormClosed(object sender, FormClosedEventArgs e)
         {
             if (!string.IsNullOrEmpty(txtWaitTime.Text))
-                Properties.Settings.Default.threadSleep = Convert.ToInt32(txtWaitTime.Text);
+                Settings.Default.threadSleep = Convert.ToInt32(txtWaitTime.Text);
             
             if (!string.IsNullOrEmpty(txtNumberOfTry.Text))
-                Properties.Settings.Default.numberOfTray = txtNumberOfTry.Text;
+                Settings.Default.numberOfTray = txtNumberOfTry.Text;
                 
-            Properties.Settings.Default.Save();
+            Settings.Default.Save();
             System.Threading.Thread.Sleep(50);
         }
 

@@ -78,7 +78,7 @@ namespace JALLETEC
             // Built on the UI thread, so every Report runs its action there. All grid and
             // DataTable access goes through it. Report only posts the action and does not wait for
             // it, so the worker carries on before the action runs.
-            var progress = new Progress<Action>(action => action.Invoke());
+            IProgress<Action> progress = new Progress<Action>(action => action.Invoke());
 
             try
             {
@@ -507,7 +507,7 @@ namespace JALLETEC
             if (!string.IsNullOrEmpty(txtWaitTime.Text))
                 int.TryParse(txtWaitTime.Text, out waitTime);
 
-            var progress = new Progress<Action>(action => action.Invoke());
+            IProgress<Action> progress = new Progress<Action>(action => action.Invoke());
 
             try
             {

@@ -56,7 +56,7 @@ namespace JALLETEC
 
             // The Progress is created on the UI thread, so every reported Action runs there.
             // Report only posts the action and does not wait for it to run.
-            var progress = new Progress<Action>(action => action());
+            IProgress<Action> progress = new Progress<Action>(action => action());
 
             try
             {
@@ -333,7 +333,7 @@ namespace JALLETEC
                 dt.Rows.Clear();
             }
 
-            var progress = new Progress<Action>(action => action());
+            IProgress<Action> progress = new Progress<Action>(action => action());
 
             try
             {

@@ -179,9 +179,10 @@ namespace JALLETEC.Localizations {
             }
         }
         
-        public static string cap8 {
-            get;
-            set;
+        internal static string cap8 {
+            get {
+                return ResourceManager.GetString("cap8", resourceCulture);
+            }
         }
         
         internal static string msg11 {

@@ -1,0 +1,237 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using JALLETEC.Localizations;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JALLETEC.Tests
+{
+    /// <summary>
+    /// One UI thread for all tests. A test body runs on it with frmMain made and shown, and
+    /// answers Mono's modal message boxes and file dialogs through a timer on that thread.
+    /// </summary>
+    static class Ui
+    {
+        private static Control host;
+
+        static Ui()
+        {
+            ManualResetEventSlim ready = new ManualResetEventSlim();
+            Control created = null;
+            Thread thread = new Thread(() =>
+            {
+                created = new Control();
+                created.CreateControl();
+                ready.Set();
+                Application.Run();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.Wait();
+            host = created;
+        }
+
+        public static string Repo
+        {
+            get
+            {
+                DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
+        /// <summary>
+        /// The language as a saved setting gives it, and the culture as Program.Main sets it.
+        /// </summary>
+        public static void UseLanguage(int language)
+        {
+            Settings.Default.language = language;
+            CultureInfo culture = new CultureInfo(language == 0 ? "tr-TR" : "en-US");
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
+            Localization.Culture = culture;
+        }
+
+        public static void Run(int language, Func<frmMain, Task> body)
+        {
+            OnUi(async () =>
+            {
+                UseLanguage(language);
+                using (frmMain form = new frmMain())
+                {
+                    form.Show();
+                    try
+                    {
+                        await body(form);
+                    }
+                    finally
+                    {
+                        await Idle(form);
+                        form.Close();
+                    }
+                }
+            });
+        }
+
+        public static void OnUi(Func<Task> body)
+        {
+            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+            host.BeginInvoke(new Action(async () =>
+            {
+                try
+                {
+                    await body();
+                    done.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            }));
+            if (!done.Task.Wait(TimeSpan.FromMinutes(4))) throw new TimeoutException("The test body did not finish.");
+            done.Task.GetAwaiter().GetResult();
+        }
+
+        public static T Get<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        public static void Click(frmMain form, string name)
+        {
+            object control = form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            if (control is ToolStripItem) ((ToolStripItem)control).PerformClick();
+            else ((Button)control).PerformClick();
+        }
+
+        public static DataTable List(frmMain form)
+        {
+            return (DataTable)Get<GridControl>(form, "gridControl1").DataSource;
+        }
+
+        public static DataTable Results(frmMain form)
+        {
+            return (DataTable)Get<GridControl>(form, "gridControl2").DataSource;
+        }
+
+        public static string Status(frmMain form)
+        {
+            return Get<ToolStripStatusLabel>(form, "lblStatus").Text;
+        }
+
+        /// <summary>
+        /// Adds a meter through the context menu's Add item and fills its cells as a user would.
+        /// </summary>
+        public static DataRow AddMeter(frmMain form, string primary, string serial, string port)
+        {
+            Click(form, "çıkartToolStripMenuItem");
+            DataTable list = List(form);
+            DataRow row = list.Rows[list.Rows.Count - 1];
+            row[1] = primary;
+            row[2] = serial;
+            row[8] = port;
+            return row;
+        }
+
+        public static void SelectRows(frmMain form, params int[] rows)
+        {
+            GridControl grid = Get<GridControl>(form, "gridControl1");
+            grid.ClearSelection();
+            foreach (int row in rows) grid.Rows[row].Selected = true;
+        }
+
+        /// <summary>
+        /// Waits until no meter operation runs.
+        /// </summary>
+        public static async Task Idle(frmMain form)
+        {
+            DateTime deadline = DateTime.Now.AddMinutes(2);
+            while (Get<CancellationTokenSource>(form, "_cts") != null && DateTime.Now < deadline) await Task.Delay(50);
+        }
+
+        /// <summary>
+        /// Answers the next message box with the given button, and gives its caption and text.
+        /// </summary>
+        public static Task<string> Answer(DialogResult result)
+        {
+            return WhenShown(f => f.GetType().Name == "MessageBoxForm", box =>
+            {
+                string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                box.DialogResult = result;
+                return box.Text + ": " + text;
+            });
+        }
+
+        /// <summary>
+        /// Answers the next file dialog with the given path, and gives the dialog's title.
+        /// </summary>
+        public static Task<string> AnswerFile(string path)
+        {
+            return WhenShown(f => f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm", form =>
+            {
+                FileDialog dialog = (FileDialog)form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                Get<ComboBox>(dialog, "fileNameComboBox").Text = path;
+                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                return dialog.Title;
+            });
+        }
+
+        private static Task<string> WhenShown(Func<Form, bool> match, Func<Form, string> answer)
+        {
+            TaskCompletionSource<string> shown = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            DateTime deadline = DateTime.Now.AddMinutes(2);
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                if (form == null && DateTime.Now < deadline) return;
+                timer.Dispose();
+                if (form == null) shown.SetException(new TimeoutException("No dialog was shown."));
+                else shown.SetResult(answer(form));
+            };
+            timer.Start();
+            return shown.Task;
+        }
+    }
+
+    /// <summary>
+    /// The meter line stand-in of stubs/mbus-line on a port of its own, with the given meters.
+    /// </summary>
+    sealed class MeterLine : IDisposable
+    {
+        private static int next = 100;
+        private readonly Process process;
+
+        public MeterLine(string meters)
+        {
+            Port = "/dev/ttyUSB" + next++;
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, meters);
+            ProcessStartInfo start = new ProcessStartInfo("bash", Ui.Repo + "/stubs/mbus-line/line.sh " + Port + " " + file);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            process = Process.Start(start);
+            Assert.Equal(Port, process.StandardOutput.ReadLine());
+        }
+
+        public string Port { get; private set; }
+
+        public void Dispose()
+        {
+            Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+            process.WaitForExit(5000);
+        }
+    }
+}

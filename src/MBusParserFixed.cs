@@ -83,9 +83,10 @@ namespace JALLETEC
             int DataArea = startSignatureIndex + 19;
             int RecordNo = 1;
 
-            // Each pass reads one record: DIF, DIFEs, VIF, VIFEs, then the data. The loop also
-            // ends when reading reaches the end of the buffer.
-            while (DataArea <= dataBytes)
+            // Each pass reads one record: DIF, DIFEs, VIF, VIFEs, then the data. A record may
+            // start up to the last data byte, at start + 3 + L. The loop also ends when reading
+            // reaches the end of the buffer.
+            while (DataArea <= startSignatureIndex + dataBytes + 3)
             {
                 if (DataArea >= rxBuffer.Length) break;
 

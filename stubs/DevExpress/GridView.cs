@@ -106,7 +106,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             get { return grid.CurrentCell != null ? grid.CurrentCell.RowIndex : -1; }
             set
             {
-                DataGridViewColumn first = grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+                DataGridViewColumn first = VisibleColumns().FirstOrDefault();
                 if (!IsDataRow(value) || first == null) return;
                 grid.CurrentCell = grid.Rows[value].Cells[first.Index];
                 grid.ClearSelection();

@@ -182,7 +182,7 @@ namespace JALLETEC.Tests
             return WhenShown(f => f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm", form =>
             {
                 FileDialog dialog = (FileDialog)form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-                Get<ComboBox>(dialog, "fileNameComboBox").Text = path;
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
                 typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
                 return dialog.Title;
             });

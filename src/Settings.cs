@@ -24,6 +24,19 @@ namespace JALLETEC
         }
 
         /// <summary>
+        /// Mono writes a setting that was not assigned since it was loaded as an empty value, so
+        /// each setting is assigned its own value before the save.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+            {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+
+        /// <summary>
         /// 0 means Turkish and 1 means English, with a default of 1. Program picks the culture from
         /// it, and error messages pick their language from it.
         /// </summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Reflection;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -49,6 +51,105 @@ namespace JALLETEC.Tests
                 Assert.Equal("Seri No", Ui.List(form).Columns[2].ColumnName);
                 return Task.CompletedTask;
             });
+        }
+    
+        [Fact]
+        public void J4_WebsiteClickShowsWhyTheLinkCouldNotBeOpened()
+        {
+            Ui.Run(1, async form =>
+            {
+                Task<string> error = Ui.Answer(DialogResult.OK);
+                Ui.Get<ToolStripStatusLabel>(form, "lblWebsite").PerformClick();
+                Assert.StartsWith(": The link could not be opened: ", await error);
+            });
+        }
+
+        [Fact]
+        public void J5_RefreshPortsListsANewPort()
+        {
+            Ui.Run(1, form =>
+            {
+                using (MeterLine line = new MeterLine(""))
+                {
+                    Ui.Click(form, "simpleButton1");
+                    Assert.Contains(line.Port, Ui.Get<ComboBox>(form, "cmbComPort").Items.Cast<string>());
+                }
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void J6_TestPortReportsOpenedOrGone()
+        {
+            Ui.Run(1, form =>
+            {
+                ComboBox ports = Ui.Get<ComboBox>(form, "cmbComPort");
+                using (MeterLine line = new MeterLine(""))
+                {
+                    Ui.Click(form, "simpleButton1");
+                    ports.SelectedItem = line.Port;
+                    Ui.Click(form, "simpleButton2");
+                    Assert.Equal("The port was opened successfully.", Ui.Status(form));
+                }
+                System.Threading.Thread.Sleep(500);
+                Ui.Click(form, "simpleButton2");
+                Assert.Equal("The selected port is not present. It may have been unplugged.", Ui.Status(form));
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void J7_OptionBoxesChangeColour()
+        {
+            Ui.Run(1, form =>
+            {
+                foreach (string name in new[] { "chkApplicationReset", "chkSendNke", "chkMultiTelegram" })
+                {
+                    CheckBox box = Ui.Get<CheckBox>(form, name);
+                    box.Checked = true;
+                    Assert.Equal(Color.LightBlue, box.BackColor);
+                    box.Checked = false;
+                    Assert.Equal(Color.Khaki, box.BackColor);
+                }
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void J8_TryCountAndWaitTimeTakeDigitsSnapBackAndAreSaved()
+        {
+            Ui.Run(1, form =>
+            {
+                TextBox tries = Ui.Get<TextBox>(form, "txtNumberOfTry");
+                TextBox wait = Ui.Get<TextBox>(form, "txtWaitTime");
+                tries.Text = "1";
+                Assert.Equal("3", tries.Text);
+                tries.Text = "x";
+                Assert.Equal("3", tries.Text);
+                wait.Text = "99";
+                Assert.Equal("100", wait.Text);
+                wait.Text = "";
+                Assert.Equal("100", wait.Text);
+                foreach (TextBox box in new[] { tries, wait })
+                {
+                    KeyPressEventArgs letter = new KeyPressEventArgs('a');
+                    KeyPressEventArgs digit = new KeyPressEventArgs('7');
+                    typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { letter });
+                    typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { digit });
+                    Assert.True(letter.Handled);
+                    Assert.False(digit.Handled);
+                }
+                tries.Text = "5";
+                wait.Text = "250";
+                return Task.CompletedTask;
+            });
+            Assert.Equal("5", Settings.Default.numberOfTray);
+            Assert.Equal(250, Settings.Default.threadSleep);
+            Settings.Default.Reload();
+            Assert.Equal(250, Settings.Default.threadSleep);
+            Settings.Default.numberOfTray = "3";
+            Settings.Default.threadSleep = 200;
+            Settings.Default.Save();
         }
     }
 }

@@ -4,7 +4,7 @@
 set -eu
 cd "$(dirname "$0")"
 need=""
-for pair in mono:mono-complete mcs:mono-complete xvfb-run:xvfb xauth:xauth socat:socat gcc:gcc xdotool:xdotool; do
+for pair in mono:mono-complete mcs:mono-complete Xvfb:xvfb xauth:xauth socat:socat gcc:gcc xdotool:xdotool; do
     command -v "${pair%%:*}" >/dev/null || need="$need ${pair#*:}"
 done
 if [ -n "$need" ]; then

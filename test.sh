@@ -1,11 +1,15 @@
 #!/usr/bin/env bash
-# Builds everything (build.sh), then runs the tests under Xvfb with the pty library preloaded.
-# The program's saved settings go to a fresh folder, apart from the user's.
+# Builds everything (build.sh), then runs the tests on a fresh Xvfb display with the pty library
+# preloaded. The program's saved settings go to a fresh folder, apart from the user's.
 set -eu
 cd "$(dirname "$0")"
 ./build.sh
-settings=$(mktemp -d)
-export XDG_CONFIG_HOME="$settings" XDG_DATA_HOME="$settings"
-export LD_PRELOAD="$PWD/build/ptyserial.so"
+work=$(mktemp -d)
+export XDG_CONFIG_HOME="$work" XDG_DATA_HOME="$work"
+Xvfb -displayfd 3 -screen 0 1400x900x24 -nolisten tcp 3>"$work/display" >/dev/null 2>&1 &
+xvfb=$!
+trap 'kill $xvfb' EXIT
+until [ -s "$work/display" ]; do sleep 0.1; done
+export DISPLAY=":$(cat "$work/display")"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe"
-xvfb-run -a -s "-screen 0 1400x900x24" mono "$runner" tests/JALLETEC.Tests/bin/Release/net48/JALLETEC.Tests.dll -noshadow -parallel none "$@"
+LD_PRELOAD="$PWD/build/ptyserial.so" mono "$runner" tests/JALLETEC.Tests/bin/Release/net48/JALLETEC.Tests.dll -noshadow -parallel none "$@"

@@ -1,5 +1,7 @@
+using System;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,6 +39,71 @@ namespace JALLETEC.Tests
                     string log = Ui.Get<RichTextBox>(form, "rchHexKod").Text;
                     Assert.Contains("10 7B 01 7C 16", log);
                     Assert.Contains("68 0B 0B 68 73 FD 52 99 56 34 12 FF FF FF FF", log);
+                });
+            }
+        }
+    
+        [Fact]
+        public void J19_ReadSelectedReadsOnlyTheSelectedMeters()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow skipped = Ui.AddMeter(form, "1", "", line.Port);
+                    DataRow selected = Ui.AddMeter(form, "0", "12345699", line.Port);
+                    Ui.SelectRows(form, 1);
+                    Task<string> summary = Ui.Answer(DialogResult.OK);
+                    Ui.Click(form, "readSlave");
+                    Assert.Equal("Result: Reading of the selected meters is complete.", await summary);
+                    Assert.Equal("Selected 1 meters processed, 1 read successfully.", Ui.Status(form));
+                    Assert.Equal("3", selected["Data"]);
+                    Assert.Equal("XYZ", selected["Manufacturer"]);
+                    Assert.Equal(DBNull.Value, skipped["Data"]);
+                });
+            }
+        }
+
+        [Fact]
+        public void J20_ReadByPrimaryAddressRefusesAddressesOutside1To250()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow meter = Ui.AddMeter(form, "1", "", line.Port);
+                    DataRow zero = Ui.AddMeter(form, "0", "12345699", line.Port);
+                    DataRow high = Ui.AddMeter(form, "251", "", line.Port);
+                    Ui.SelectRows(form, 0, 1, 2);
+                    Task<string> summary = Ui.Answer(DialogResult.OK);
+                    Ui.Click(form, "readPrimaryAddrToolStripMenuItem");
+                    await summary;
+                    Assert.Equal("Direct primary reading completed for 1 of 3 selected meters.", Ui.Status(form));
+                    Assert.Equal("4", meter["Data"]);
+                    Assert.Equal("Invalid P. Address!", zero["Data"]);
+                    Assert.Equal("Invalid P. Address!", high["Data"]);
+                    Assert.DoesNotContain("10 7B 00", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void J21_CancelStopsTheRunningRead()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    Ui.AddMeter(form, "9", "", line.Port);
+                    Ui.AddMeter(form, "9", "", line.Port);
+                    string before = Ui.Status(form);
+                    Task<string> cancelled = Ui.Answer(DialogResult.OK);
+                    Ui.Click(form, "simpleButton3");
+                    await Task.Delay(500);
+                    Ui.Click(form, "simpleButton8");
+                    Assert.Equal("M-Bus Readout: The operation was cancelled by the user.", await cancelled);
+                    Assert.Equal(before, Ui.Status(form));
+                    Assert.Equal(0, Ui.Results(form).Rows.Count);
                 });
             }
         }

@@ -1,0 +1,145 @@
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using Xunit;
+
+namespace JALLETEC.Tests
+{
+    public class CommandTests
+    {
+        private const string Meters = "1 12345678 ABC 1 07 volume=12345\n0 12345699 XYZ 2 04 volume=777\n";
+
+        private static async Task<string> Run(frmMain form, string item)
+        {
+            Task<string> summary = Ui.Answer(DialogResult.OK);
+            Ui.Click(form, item);
+            string text = await summary;
+            await Ui.Idle(form);
+            return text;
+        }
+
+        [Fact]
+        public void J22_SndNkeResetsSelectedMetersByAddressAndBySerialNumber()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow primary = Ui.AddMeter(form, "1", "", line.Port);
+                    DataRow secondary = Ui.AddMeter(form, "0", "12345699", line.Port);
+                    Ui.SelectRows(form, 0, 1);
+                    Assert.Equal("Transaction Result: The SND_NKE reset process is complete.", await Run(form, "sNDNKEToAddrToolStripMenuItem"));
+                    Assert.Equal("SND_NKE successfully applied to 2 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("Reset (E5)", primary["Data"]);
+                    Assert.Equal("Reset (E5)", secondary["Data"]);
+                    Assert.Contains("10 40 FD 3D 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void J23_SndNkeBroadcastGoesOnceToTheChosenPort()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    Assert.Equal(": The meter list is empty.", (await Run(form, "sNDNKEToAllToolStripMenuItem")).Replace("Warning", ""));
+                    Ui.AddMeter(form, "1", "", line.Port);
+                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = line.Port;
+                    await Run(form, "sNDNKEToAllToolStripMenuItem");
+                    Assert.Equal("Broadcast reset command successfully sent once through port " + line.Port + ".", Ui.Status(form));
+                    Assert.Equal(255, Ui.Results(form).Rows.Cast<DataRow>().Single()["Addr."]);
+                    Assert.Contains("10 40 FF 3F 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void J24_ApplicationResetResetsSelectedMeters()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow primary = Ui.AddMeter(form, "1", "", line.Port);
+                    DataRow secondary = Ui.AddMeter(form, "0", "12345699", line.Port);
+                    Ui.SelectRows(form, 0, 1);
+                    Assert.Equal("Transaction Result: The application reset is complete.", await Run(form, "applicationResetToAddrToolStripMenuItem"));
+                    Assert.Equal("Application Reset successfully applied to 2 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("Reset (E5)", primary["Data"]);
+                    Assert.Equal("Reset (E5)", secondary["Data"]);
+                    string log = Ui.Get<RichTextBox>(form, "rchHexKod").Text;
+                    Assert.Contains("68 03 03 68 73 01 50 C4 16", log);
+                    Assert.Contains("68 03 03 68 73 FD 50 C0 16", log);
+                });
+            }
+        }
+
+        [Fact]
+        public void J25_ApplicationResetBroadcastGoesOnceToTheChosenPort()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    Ui.AddMeter(form, "1", "", line.Port);
+                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = line.Port;
+                    await Run(form, "applicationResetToAllToolStripMenuItem");
+                    Assert.Equal("Application Reset ALL command successfully sent once through port " + line.Port + ".", Ui.Status(form));
+                    Assert.Contains("68 03 03 68 53 FF 50 A2 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void J26_SetPrimaryAddressBySerialNumberAndReadItBack()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow meter = Ui.AddMeter(form, "7", "12345699", line.Port);
+                    DataRow invalid = Ui.AddMeter(form, "251", "12345678", line.Port);
+                    Ui.SelectRows(form, 0, 1);
+                    await Run(form, "setAddrViaIDToolStripMenuItem");
+                    Assert.Equal("Primary Address successfully changed for 1 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("Appointed (7)", meter["Data"]);
+                    Assert.Equal("Invalid Address/Information!", invalid["Data"]);
+                    Assert.Contains("68 06 06 68 73 FD 51 01 7A 07 43 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+
+                    meter["Serial No"] = "";
+                    Ui.SelectRows(form, 0);
+                    await Run(form, "readPrimaryAddrToolStripMenuItem");
+                    Assert.Equal("12345699", meter["Serial No"]);
+                    Assert.Equal("7", meter["Primary Addres"]);
+                });
+            }
+        }
+
+        [Fact]
+        public void J27_SetSerialNumberByPrimaryAddressAndReadItBack()
+        {
+            using (MeterLine line = new MeterLine(Meters))
+            {
+                Ui.Run(1, async form =>
+                {
+                    DataRow meter = Ui.AddMeter(form, "1", "11223344", line.Port);
+                    DataRow invalid = Ui.AddMeter(form, "0", "12345699", line.Port);
+                    Ui.SelectRows(form, 0, 1);
+                    await Run(form, "setIDViaAddrToolStripMenuItem");
+                    Assert.Equal("Secondary ID successfully changed for 1 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("SUCCESSFUL", meter["Data"]);
+                    Assert.Equal("Invalid ID/Information!", invalid["Data"]);
+
+                    meter["Serial No"] = "";
+                    Ui.SelectRows(form, 0);
+                    await Run(form, "readPrimaryAddrToolStripMenuItem");
+                    Assert.Equal("11223344", meter["Serial No"]);
+                });
+            }
+        }
+    }
+}

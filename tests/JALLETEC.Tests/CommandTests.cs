@@ -46,7 +46,7 @@ namespace JALLETEC.Tests
             {
                 Ui.Run(1, async form =>
                 {
-                    Assert.Equal(": The meter list is empty.", (await Run(form, "sNDNKEToAllToolStripMenuItem")).Replace("Warning", ""));
+                    Assert.Equal("Warning: The meter list is empty.", await Run(form, "sNDNKEToAllToolStripMenuItem"));
                     Ui.AddMeter(form, "1", "", line.Port);
                     Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = line.Port;
                     await Run(form, "sNDNKEToAllToolStripMenuItem");

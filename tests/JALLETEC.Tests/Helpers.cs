@@ -162,7 +162,8 @@ namespace JALLETEC.Tests
         }
 
         /// <summary>
-        /// Answers the next message box with the given button, and gives its caption and text.
+        /// Answers the newest unanswered message box with the given button, and gives its caption
+        /// and text.
         /// </summary>
         public static Task<string> Answer(DialogResult result)
         {
@@ -195,7 +196,7 @@ namespace JALLETEC.Tests
             DateTime deadline = DateTime.Now.AddMinutes(2);
             timer.Tick += (s, e) =>
             {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.DialogResult == DialogResult.None && match(f));
                 if (form == null && DateTime.Now < deadline) return;
                 timer.Dispose();
                 if (form == null) shown.SetException(new TimeoutException("No dialog was shown."));

@@ -30,8 +30,8 @@ namespace JALLETEC.Tests
                     Assert.Equal("Even", Ui.Get<ComboBox>(form, "cmbParity").Text);
                     Assert.Equal(new[] { "Location", "Primary Addres", "Serial No", "Baud Rate", "Manufacturer", "Version", "Medium", "Data", "Port" },
                         Ui.List(form).Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
-                    Assert.Equal("3", Ui.Get<TextBox>(form, "txtNumberOfTry").Text);
-                    Assert.Equal("200", Ui.Get<TextBox>(form, "txtWaitTime").Text);
+                    Assert.Equal(Settings.Default.numberOfTray, Ui.Get<TextBox>(form, "txtNumberOfTry").Text);
+                    Assert.Equal(Settings.Default.threadSleep.ToString(), Ui.Get<TextBox>(form, "txtWaitTime").Text);
                     Assert.Equal("www.meter-vendor.example", Ui.Get<ToolStripStatusLabel>(form, "lblWebsite").Text);
                     form.Close();
                     await Task.Delay(200);

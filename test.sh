@@ -6,10 +6,11 @@ cd "$(dirname "$0")"
 ./build.sh
 work=$(mktemp -d)
 export XDG_CONFIG_HOME="$work" XDG_DATA_HOME="$work"
-Xvfb -displayfd 3 -screen 0 1400x900x24 -nolisten tcp 3>"$work/display" >/dev/null 2>&1 &
+Xvfb -displayfd 3 -screen 0 1400x900x24 -nolisten tcp 3>"$work/display" >"$work/xvfb.log" 2>&1 &
 xvfb=$!
 trap 'kill $xvfb' EXIT
 until [ -s "$work/display" ]; do sleep 0.1; done
 export DISPLAY=":$(cat "$work/display")"
+for _ in $(seq 100); do xdotool getmouselocation >/dev/null 2>&1 && break; sleep 0.1; done
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe"
 LD_PRELOAD="$PWD/build/ptyserial.so" mono "$runner" tests/JALLETEC.Tests/bin/Release/net48/JALLETEC.Tests.dll -noshadow -parallel none "$@"

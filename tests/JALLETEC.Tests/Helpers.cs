@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Globalization;
@@ -187,6 +188,32 @@ namespace JALLETEC.Tests
                 typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { null, EventArgs.Empty });
                 return dialog.Title;
             });
+        }
+
+        /// <summary>
+        /// Answers every message box with OK until the running operation has ended and no box is
+        /// left, and gives their captions and texts in the order they were answered.
+        /// </summary>
+        public static Task<List<string>> AnswerAll(frmMain form)
+        {
+            TaskCompletionSource<List<string>> ended = new TaskCompletionSource<List<string>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            List<string> texts = new List<string>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            DateTime deadline = DateTime.Now.AddMinutes(2);
+            timer.Tick += (s, e) =>
+            {
+                List<Form> boxes = Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm").ToList();
+                foreach (Form box in boxes.Where(b => b.DialogResult == DialogResult.None))
+                {
+                    texts.Add(box.Text + ": " + Get<string>(box, "msgbox_text"));
+                    box.DialogResult = DialogResult.OK;
+                }
+                if (boxes.Count > 0 || (Get<CancellationTokenSource>(form, "_cts") != null && DateTime.Now < deadline)) return;
+                timer.Dispose();
+                ended.SetResult(texts);
+            };
+            timer.Start();
+            return ended.Task;
         }
 
         private static Task<string> WhenShown(Func<Form, bool> match, Func<Form, string> answer)

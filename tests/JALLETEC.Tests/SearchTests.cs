@@ -31,10 +31,7 @@ namespace JALLETEC.Tests
             Task<string> question = Ui.Answer(keepOrClear);
             Ui.Click(form, button);
             Assert.StartsWith("M-Bus Readout: Do you want to clear the current meter list?", await question);
-            string[] answered = new string[boxes.Length];
-            for (int i = 0; i < boxes.Length; i++) answered[i] = await Ui.Answer(DialogResult.OK);
-            Assert.Equal(boxes.OrderBy(b => b), answered.OrderBy(b => b));
-            await Ui.Idle(form);
+            Assert.Equal(boxes.OrderBy(b => b), (await Ui.AnswerAll(form)).OrderBy(b => b));
         }
 
         [Fact]

@@ -12,5 +12,6 @@ trap 'kill $xvfb' EXIT
 until [ -s "$work/display" ]; do sleep 0.1; done
 export DISPLAY=":$(cat "$work/display")"
 for _ in $(seq 100); do xdotool getmouselocation >/dev/null 2>&1 && break; sleep 0.1; done
-runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe"
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="${packages%/}/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe"
 LD_PRELOAD="$PWD/build/ptyserial.so" mono "$runner" tests/JALLETEC.Tests/bin/Release/net48/JALLETEC.Tests.dll -noshadow -parallel none "$@"

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using JALLETEC.Localizations;
 using Xunit;
 
@@ -24,6 +25,7 @@ namespace JALLETEC.Tests
     static class Ui
     {
         private static Control host;
+        private static bool warmedUp;
 
         static Ui()
         {
@@ -41,6 +43,18 @@ namespace JALLETEC.Tests
             thread.Start();
             ready.Wait();
             host = created;
+            // The jobs' workers run on the thread pool, which Mono starts with one thread a core.
+            ThreadPool.SetMinThreads(16, 16);
+        }
+
+        private static int ports = Process.GetCurrentProcess().Id % 10000 * 100;
+
+        /// <summary>
+        /// A serial port name of this test run's own, listed by SerialPort.GetPortNames.
+        /// </summary>
+        public static string NewPortName()
+        {
+            return "/dev/ttyUSB" + Interlocked.Increment(ref ports);
         }
 
         public static string Repo
@@ -67,6 +81,20 @@ namespace JALLETEC.Tests
 
         public static void Run(int language, Func<frmMain, Task> body)
         {
+            if (!warmedUp)
+            {
+                // The meter jobs skip a row whose grid lookup waits more than 50 ms for the UI
+                // thread, so painting and the lookups are compiled once before the first test.
+                warmedUp = true;
+                Run(1, form =>
+                {
+                    AddMeter(form, "1", "", "");
+                    form.Refresh();
+                    GridView view = (GridView)Get<GridControl>(form, "gridControl1").MainView;
+                    view.GetRowCellValue(0, view.GetVisibleColumn(0));
+                    return Task.FromResult(view.GetDataRow(0));
+                });
+            }
             OnUi(async () =>
             {
                 UseLanguage(language);
@@ -239,12 +267,11 @@ namespace JALLETEC.Tests
     /// </summary>
     sealed class MeterLine : IDisposable
     {
-        private static int next = 100;
         private readonly Process process;
 
         public MeterLine(string meters)
         {
-            Port = "/dev/ttyUSB" + next++;
+            Port = Ui.NewPortName();
             string file = Path.GetTempFileName();
             File.WriteAllText(file, meters);
             ProcessStartInfo start = new ProcessStartInfo("bash", Ui.Repo + "/stubs/mbus-line/line.sh " + Port + " " + file);

@@ -9,7 +9,6 @@ namespace JALLETEC.Tests
 {
     public class SerialTests : IDisposable
     {
-        private static int next = 200;
         private readonly Process socat;
         private readonly SerialPort device;
         private readonly SerialPort port;
@@ -19,8 +18,8 @@ namespace JALLETEC.Tests
         /// </summary>
         public SerialTests()
         {
-            string name = "/dev/ttyUSB" + next;
-            string other = "/dev/ttyUSB" + (next++ + 100);
+            string name = Ui.NewPortName();
+            string other = Ui.NewPortName();
             File.Delete(name);
             File.Delete(other);
             socat = Process.Start("socat", "pty,link=" + name + ",raw,echo=0 pty,link=" + other + ",raw,echo=0");

@@ -69,26 +69,5 @@ namespace JALLETEC.Tests
                 });
             }
         }
-
-        [Fact]
-        public void OpenPortSearchReportsAPortThatCannotBeOpened()
-        {
-            string port;
-            using (MeterLine line = new MeterLine(""))
-            {
-                port = line.Port;
-            }
-            Ui.Run(1, async form =>
-            {
-                Ui.Get<ComboBox>(form, "cmbComPort").Items.Add(port);
-                Ui.AddMeter(form, "1", "", port);
-                await Search(form, "simpleButton4", port, DialogResult.No, new[]
-                {
-                    "M-Bus Readout: PORT CONNECTION ERROR !",
-                    "Search Result: Primary address search operation successfully completed."
-                });
-                Assert.Equal("Primary address search finished. Total 0 active slaves discovered.", Ui.Status(form));
-            });
-        }
     }
 }

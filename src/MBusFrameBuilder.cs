@@ -24,7 +24,7 @@ namespace JALLETEC
         /// </summary>
         public static byte[] CreateSelectionFrame(string serialNo)
         {
-            string snStr = (serialNo ?? string.Empty).Trim().PadLeft(8, '0');
+            string snStr = serialNo.PadLeft(8, '0');
             byte[] frame = new byte[17];
             frame[0] = 0x68;
             frame[1] = 0x0B;

@@ -24,14 +24,14 @@ namespace JALLETEC.Tests
             return meters.ToString();
         }
 
-        private static async Task Search(frmMain form, string button, string port, DialogResult keepOrClear, string[] boxes)
+        private static async Task Search(frmMain form, string button, string port, DialogResult keepOrClear, string summary)
         {
             Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = port;
             Ui.Get<TextBox>(form, "txtWaitTime").Text = "100";
             Task<string> question = Ui.Answer(keepOrClear);
             Ui.Click(form, button);
             Assert.StartsWith("M-Bus Readout: Do you want to clear the current meter list?", await question);
-            Assert.Equal(boxes.OrderBy(b => b), (await Ui.AnswerAll(form)).OrderBy(b => b));
+            Assert.Equal(new[] { summary }, await Ui.AnswerAll(form));
         }
 
         [Fact]
@@ -42,7 +42,7 @@ namespace JALLETEC.Tests
                 Ui.Run(1, async form =>
                 {
                     Ui.AddMeter(form, "1", "99999999", line.Port);
-                    await Search(form, "simpleButton5", line.Port, DialogResult.Yes, new[] { "Search Result: Wildcard search operation successfully completed." });
+                    await Search(form, "simpleButton5", line.Port, DialogResult.Yes, "Search Result: Wildcard search operation successfully completed.");
                     Assert.Equal("Search finished. Total 19 slaves discovered on the bus.", Ui.Status(form));
                     DataTable list = Ui.List(form);
                     Assert.Equal(19, list.Rows.Count);
@@ -61,7 +61,7 @@ namespace JALLETEC.Tests
                 Ui.Run(1, async form =>
                 {
                     Ui.AddMeter(form, "1", "99999999", line.Port);
-                    await Search(form, "simpleButton4", line.Port, DialogResult.No, new[] { "Search Result: Primary address search operation successfully completed." });
+                    await Search(form, "simpleButton4", line.Port, DialogResult.No, "Search Result: Primary address search operation successfully completed.");
                     Assert.Equal("Primary address search finished. Total 19 active slaves discovered.", Ui.Status(form));
                     Assert.Equal(20, Ui.List(form).Rows.Count);
                     Assert.Equal("99999999", Ui.List(form).Rows[0]["Serial No"]);

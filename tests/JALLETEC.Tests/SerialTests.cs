@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -69,7 +70,7 @@ namespace JALLETEC.Tests
         {
             Assert.Equal(new byte[] { 0xE5 }, Exchange(0xE5));
             Assert.Equal(new byte[] { 0x10, 0x08, 0x01, 0x09, 0x16 }, Exchange(0x10, 0x08, 0x01, 0x09, 0x16));
-            Assert.Equal(LongFrame, Exchange(new byte[] { 0x00, 0xFF }.Concat(LongFrame)));
+            Assert.Equal(LongFrame, Exchange(new byte[] { 0x00, 0xFF }.Concat(LongFrame).ToArray()));
         }
 
         [Fact]
@@ -87,17 +88,6 @@ namespace JALLETEC.Tests
             port.Close();
             Assert.Throws<InvalidOperationException>(() => new SerialCommunication().SendAndReceiveData(port, new byte[1]));
             Settings.Default.language = 1;
-        }
-    }
-
-    static class ByteArrays
-    {
-        public static byte[] Concat(this byte[] first, byte[] second)
-        {
-            byte[] all = new byte[first.Length + second.Length];
-            first.CopyTo(all, 0);
-            second.CopyTo(all, first.Length);
-            return all;
         }
     }
 }

@@ -163,7 +163,7 @@ namespace JALLETEC
                                 Thread.Sleep(100);
 
                                 // --- M-BUS DENEME DÖNGÜSÜ ---
-                                for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                foreach (int deneme in System.Linq.Enumerable.Range(1, denemeSayisi))
                                 {
                                     if (token.IsCancellationRequested) break;
 

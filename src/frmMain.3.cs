@@ -178,7 +178,7 @@ namespace JALLETEC
                                 Thread.Sleep(100); // Portun açılıp stabilize olması için
                                 
                                 // Deneme Döngüsü
-                                for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                foreach (int deneme in Enumerable.Range(1, denemeSayisi))
                                 {
                                     if (token.IsCancellationRequested) break;
                                     

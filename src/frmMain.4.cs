@@ -177,7 +177,7 @@ namespace JALLETEC
                                     // the first frame.
                                     Thread.Sleep(100);
 
-                                    for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                    foreach (int deneme in Enumerable.Range(1, denemeSayisi))
                                     {
                                         if (token.IsCancellationRequested)
                                             break;

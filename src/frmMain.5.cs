@@ -170,7 +170,7 @@ namespace JALLETEC
                                 Thread.Sleep(100);
 
                                 // DENEME DÖNGÜSÜ
-                                for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                foreach (int deneme in Enumerable.Range(1, denemeSayisi))
                                 {
                                     if (token.IsCancellationRequested) break;
 

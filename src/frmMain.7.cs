@@ -180,7 +180,7 @@ namespace JALLETEC
                                 // the first frame is sent.
                                 Thread.Sleep(100);
 
-                                for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                foreach (int deneme in System.Linq.Enumerable.Range(1, denemeSayisi))
                                 {
                                     if (token.IsCancellationRequested) break;
 

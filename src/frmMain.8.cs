@@ -127,7 +127,7 @@ namespace JALLETEC
                                 // Short settle time after opening, before the first frame is sent.
                                 hPort.Open(); System.Threading.Thread.Sleep(100);
 
-                                for (int deneme = 1; deneme <= denemeSayisi; deneme++)
+                                foreach (int deneme in Enumerable.Range(1, denemeSayisi))
                                 {
                                     // Cancellation is checked once per try, so a reply already
                                     // being awaited still runs to its timeout.

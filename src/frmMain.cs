@@ -213,6 +213,7 @@ namespace JALLETEC
             // Başarılı okudum sayseline aslave'in gönderdiği data alanı doluyor. Bunun içinde rakam var.
             else if (Regex.IsMatch(cellValue, @"\d+") ||
                     cellValue.Contains("BAŞARILI") ||
+                    cellValue.Contains("SUCCESSFUL") ||
                     cellValue.Contains("Yeni Bulundu") ||
                     cellValue.Contains("Newly Found") ||
                     cellValue.Contains("New Found"))

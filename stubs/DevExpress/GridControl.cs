@@ -27,6 +27,17 @@ namespace DevExpress.XtraGrid
         }
 
         /// <summary>
+        /// A right click on a selected row keeps every selected row selected and starts no edit,
+        /// as in the DevExpress grid; the view's menu still opens on the mouse-up.
+        /// </summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            int row = HitTest(e.X, e.Y).RowIndex;
+            if (e.Button == MouseButtons.Right && row >= 0 && Rows[row].Selected) return;
+            base.OnMouseDown(e);
+        }
+
+        /// <summary>
         /// Binds the data source again, so that rows and columns changed in it are shown.
         /// </summary>
         public void RefreshDataSource()

@@ -12,10 +12,13 @@ namespace JALLETEC.Tests
 {
     public class ListTests
     {
-        private static void RightClick(GridControl grid, Point point)
+        internal static void RightClick(GridControl grid, Point point)
         {
-            typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, point.X, point.Y, 0) });
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+            {
+                grid.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, point.X, point.Y, 0) });
+            }
         }
 
         [Fact]
@@ -24,13 +27,18 @@ namespace JALLETEC.Tests
             Ui.Run(1, form =>
             {
                 Ui.AddMeter(form, "1", "12345678", "");
+                Ui.AddMeter(form, "2", "87654321", "");
                 GridControl grid = Ui.Get<GridControl>(form, "gridControl1");
                 ContextMenuStrip menu = Ui.Get<ContextMenuStrip>(form, "contextMenuStrip1");
                 RightClick(grid, new Point(grid.Width - 5, grid.Height - 5));
                 Assert.False(menu.Visible);
-                Rectangle cell = grid.GetCellDisplayRectangle(1, 0, true);
+                // A right click on the focused cell of a selection keeps the selection and starts no edit.
+                Ui.SelectRows(form, 0, 1);
+                Rectangle cell = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, grid.CurrentCell.RowIndex, true);
                 RightClick(grid, new Point(cell.X + 5, cell.Y + 5));
                 Assert.True(menu.Visible);
+                Assert.Equal(2, grid.SelectedRows.Count);
+                Assert.False(grid.IsCurrentCellInEditMode);
                 menu.Close();
                 return Task.CompletedTask;
             });
@@ -188,7 +196,7 @@ namespace JALLETEC.Tests
         {
             Ui.Run(1, form =>
             {
-                string[] data = { "Reading...", "Hata: port", "4", "abc", "" };
+                string[] data = { "Reading...", "Hata: port", "4", "abc", "", "SUCCESSFUL" };
                 foreach (string text in data) Ui.AddMeter(form, "1", "", "")["Data"] = text;
                 GridControl grid = Ui.Get<GridControl>(form, "gridControl1");
                 Ui.SelectRows(form);
@@ -205,6 +213,7 @@ namespace JALLETEC.Tests
                     Assert.Equal(Color.ForestGreen.ToArgb(), colours[2].ToArgb());
                     Assert.Equal(Color.Firebrick.ToArgb(), colours[3].ToArgb());
                     Assert.Equal(grid.DefaultCellStyle.BackColor.ToArgb(), colours[4].ToArgb());
+                    Assert.Equal(Color.ForestGreen.ToArgb(), colours[5].ToArgb());
                 }
                 return Task.CompletedTask;
             });

@@ -1,8 +1,11 @@
 using System;
 using System.Data;
+using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using DevExpress.XtraGrid;
 using Xunit;
 
 namespace JALLETEC.Tests
@@ -39,6 +42,7 @@ namespace JALLETEC.Tests
                     string log = Ui.Get<RichTextBox>(form, "rchHexKod").Text;
                     Assert.Contains("10 7B 01 7C 16", log);
                     Assert.Contains("68 0B 0B 68 73 FD 52 99 56 34 12 FF FF FF FF", log);
+                    Assert.Equal(new[] { "1", "2", "3" }, Regex.Matches(log, @"Try Count (\d+) Error").Cast<Match>().Select(m => m.Groups[1].Value));
                 });
             }
         }
@@ -50,13 +54,18 @@ namespace JALLETEC.Tests
             {
                 Ui.Run(1, async form =>
                 {
-                    DataRow skipped = Ui.AddMeter(form, "1", "", line.Port);
+                    DataRow skipped = Ui.AddMeter(form, "9", "", line.Port);
+                    Ui.AddMeter(form, "1", "", line.Port);
                     DataRow selected = Ui.AddMeter(form, "0", "12345699", line.Port);
-                    Ui.SelectRows(form, 1);
+                    Ui.SelectRows(form, 1, 2);
+                    GridControl grid = Ui.Get<GridControl>(form, "gridControl1");
+                    Rectangle cell = grid.GetCellDisplayRectangle(1, 1, true);
+                    ListTests.RightClick(grid, new Point(cell.X + 5, cell.Y + 5));
+                    Ui.Get<ContextMenuStrip>(form, "contextMenuStrip1").Close();
                     Task<string> summary = Ui.Answer(DialogResult.OK);
                     Ui.Click(form, "readSlave");
                     Assert.Equal("Result: Reading of the selected meters is complete.", await summary);
-                    Assert.Equal("Selected 1 meters processed, 1 read successfully.", Ui.Status(form));
+                    Assert.Equal("Selected 2 meters processed, 2 read successfully.", Ui.Status(form));
                     Assert.Equal("3", selected["Data"]);
                     Assert.Equal("XYZ", selected["Manufacturer"]);
                     Assert.Equal(DBNull.Value, skipped["Data"]);

@@ -36,7 +36,7 @@ namespace JALLETEC.Tests
         {
             port.Dispose();
             device.Dispose();
-            socat.Kill();
+            Process.Start("kill", "-TERM " + socat.Id).WaitForExit();
             socat.WaitForExit();
         }
 

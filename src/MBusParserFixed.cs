@@ -78,9 +78,9 @@ namespace JALLETEC
 
             // L field: the number of bytes from the C field through the last data byte.
             int dataBytes = rxBuffer[startSignatureIndex + 1];
-            // The first data record starts after 4 start bytes, C, A, CI and the 12-byte header: 4
-            // + 3 + 12 = 19.
-            int DataArea = startSignatureIndex + 19;
+            // The first data record starts after 4 start bytes, C, A, CI and, with CI 0x72, the
+            // 12-byte header: 4 + 3 + 12 = 19. Without that header it starts right after CI.
+            int DataArea = startSignatureIndex + (Key1 == 114 ? 19 : 7);
             int RecordNo = 1;
 
             // Each pass reads one record: DIF, DIFEs, VIF, VIFEs, then the data. A record may
@@ -147,12 +147,13 @@ namespace JALLETEC
                 }
 
                 if (DataArea >= rxBuffer.Length) break;
-                // DataArea still points at the VIF here.
-                Local_VIF_Standart_Find_Umut(rxBuffer[DataArea], rxBuffer, DataArea);
+                // DataArea still points at the VIF here. A special-function DIF has no VIF: its
+                // data starts at DataArea.
+                if (DIF[0, 1] != 5) Local_VIF_Standart_Find_Umut(rxBuffer[DataArea], rxBuffer, DataArea);
 
                 // Bit 7 set on the VIF means VIFEs follow. DataArea ends on the last VIF or VIFE
                 // byte, so the data starts at DataArea + 1.
-                if ((rxBuffer[DataArea] & 0x80) == 0x80)
+                if (DIF[0, 1] != 5 && (rxBuffer[DataArea] & 0x80) == 0x80)
                 {
                     for (int i = 1; i < 11; i++)
                     {
@@ -250,15 +251,18 @@ namespace JALLETEC
                 }
                 else if (DIF[0, 1] == 5) // ÖZEL KODLAR / SPECIAL CODES 
                 {
-                    // The special-function record is added and decoding of the frame ends here.
+                    // The special-function record is added and decoding of the frame ends here. Its
+                    // value is the rest of the user data, up to the last data byte at start + 3 +
+                    // L, last byte first.
                     string strTmp = "";
-                    for (int i = 0; i < dataBytes; i++)
+                    for (int i = startSignatureIndex + dataBytes + 3; i >= DataArea; i--)
                     {
-                        if (DataArea + dataBytes - i < rxBuffer.Length)
-                            strTmp += rxBuffer[DataArea + dataBytes - i].ToString("X2");
+                        if (i < rxBuffer.Length)
+                            strTmp += rxBuffer[i].ToString("X2");
                     }
 
                     mBusDataRecord.ValueString = strTmp;
+                    mBusDataRecord.Unit = "";
                     mBusDataRecord.Type = "Special Supplier Information / Manufacturer Specific";
                     mBusDataRecords.Add(mBusDataRecord);
                     break;
@@ -266,8 +270,12 @@ namespace JALLETEC
                 else 
                 {
                     // No value is decoded for the remaining codings, but the record is still
-                    // added.
-                    DataArea += 1; 
+                    // added and its data bytes are skipped. Variable length data starts with its
+                    // LVAR byte: below 0xC0 the number of characters, above it the low four bits
+                    // give the number of bytes.
+                    if (DIF[0, 1] == 4 && DataArea + 1 < rxBuffer.Length)
+                        DataArea += 1 + (rxBuffer[DataArea + 1] < 0xC0 ? rxBuffer[DataArea + 1] : rxBuffer[DataArea + 1] & 0x0F);
+                    DataArea += DIF[0, 0] + 1; 
                 }
 
                 mBusDataRecords.Add(mBusDataRecord);
@@ -337,7 +345,7 @@ namespace JALLETEC
                 if (offset + 1 >= buffer.Length) return;
 
                 byte _1_Byte_VIF_after_VIF = buffer[offset + 1];
-                switch (_1_Byte_VIF_after_VIF)
+                switch (_1_Byte_VIF_after_VIF & 0x7F)
                 {
                     case 0x08: VIF_carpan = 1; VIF_description = "Access Number (transmission count)"; VIF_unit = ""; break;
                     case 0x09: VIF_carpan = 1; VIF_description = "Medium( as in fixed header)"; VIF_unit = ""; break;
@@ -502,14 +510,14 @@ namespace JALLETEC
         }
 
         /// <summary>
-        /// Each set flag adds its own text, joined by spaces. A byte with no flag set gives "No
-        /// Error".
+        /// Bits 0 and 1 are one two-bit code, and each higher set flag adds its own text, joined by
+        /// spaces. A byte with no flag set gives "No Error".
         /// </summary>
         private static string Local_Status_Find(byte _status)
         {
             string returnStatus = "";
-            if ((_status & 0x01) == 0x01) returnStatus += " Application Busy";
-            if ((_status & 0x02) == 0x02) returnStatus += " Any Application Error";
+            if ((_status & 0x03) == 0x01) returnStatus += " Application Busy";
+            if ((_status & 0x03) == 0x02) returnStatus += " Any Application Error";
             if ((_status & 0x03) == 0x03) returnStatus += " Reserved";
             if ((_status & 0x04) == 0x04) returnStatus += " Power Low";
             if ((_status & 0x08) == 0x08) returnStatus += " Permanent Error";

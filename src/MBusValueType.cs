@@ -15,6 +15,8 @@ namespace JALLETEC
                 case 0x03: return "UINT";
                 case 0x04: return "UINT";
                 case 0x05: return "FLOAT";
+                case 0x06: return "UINT";
+                case 0x07: return "UINT";
                 case 0x09: return "BCD";
                 case 0x0A: return "BCD";
                 case 0x0B: return "BCD";

@@ -21,7 +21,7 @@ namespace JALLETEC
         /// </summary>
         public static readonly Dictionary<int, VifInfo> Standard = new Dictionary<int, VifInfo>
         {
-            { 0x06, new VifInfo("Energy", "Wh") },
+            { 0x06, new VifInfo("Energy", "kWh") },
             { 0x07, new VifInfo("Energy", "kWh") },
             { 0x14, new VifInfo("Volume", "m³") },
             { 0x2B, new VifInfo("Power", "W") },

@@ -103,6 +103,20 @@ namespace JALLETEC.Tests
             Assert.Equal("Model / Version", records[0].Type);
             Assert.Equal("5", records[0].ValueString);
             Assert.Equal("Special Supplier Information / Manufacturer Specific", records[1].Type);
+            Assert.Equal("BBAA", records[1].ValueString);
+        }
+
+        [Fact]
+        public void RealAndVariableLengthDataAreSkippedToTheNextRecord()
+        {
+            List<MBusDataRecord> records = MBusParserFixed.ParseResponse(Frame(
+                0x05, 0x13, 0x00, 0x00, 0x80, 0x3F,
+                0x0D, 0x13, 0x03, 0x41, 0x42, 0x43,
+                0x01, 0x5B, 0x15));
+
+            Assert.Equal(3, records.Count);
+            Assert.Equal("21", records[2].ValueString);
+            Assert.Equal("Flow Temperature", records[2].Type);
         }
 
         [Fact]
@@ -111,6 +125,9 @@ namespace JALLETEC.Tests
             List<MBusDataRecord> records = MBusParserFixed.ParseResponse(Frame(0x04, 0x13, 0x01, 0x00, 0x00, 0x00, 0x01, 0x5B, 0x15));
 
             Assert.Equal(2, records.Count);
+            Assert.Equal("21", records[1].ValueString);
+            // Noise before the frame moves the whole frame, the end of its data included.
+            records = MBusParserFixed.ParseResponse(new byte[] { 0xFF, 0xFF }.Concat(Frame(0x04, 0x13, 0x01, 0x00, 0x00, 0x00, 0x01, 0x5B, 0x15)).ToArray());
             Assert.Equal("21", records[1].ValueString);
         }
 
@@ -130,11 +147,13 @@ namespace JALLETEC.Tests
         {
             Assert.Equal("UINT", MBusValueType.GetType(0x44));
             Assert.Equal("FLOAT", MBusValueType.GetType(0x05));
+            Assert.Equal("UINT", MBusValueType.GetType(0x06));
+            Assert.Equal("UINT", MBusValueType.GetType(0x07));
             Assert.Equal("BCD", MBusValueType.GetType(0x0C));
             Assert.Equal("ASCII", MBusValueType.GetType(0x0D));
             Assert.Equal("HEX", MBusValueType.GetType(0x0F));
             Assert.Equal("Energy", MBusVifDictionary.Standard[0x07].Type);
-            Assert.Equal("kWh", MBusVifDictionary.Standard[0x07].Unit);
+            Assert.Equal("kWh", MBusVifDictionary.Standard[0x06].Unit);
             Assert.False(MBusVifDictionary.Standard.ContainsKey(0x13));
         }
     }

@@ -37,15 +37,15 @@ namespace JALLETEC
             int basariliSayac = 0;
             Cursor.Current = Cursors.WaitCursor;
 
-            // dt must hold these columns under the names of the current language setting.
-            // Otherwise the row lookups below throw.
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            // The names are taken in whichever language dt was built or loaded in. If dt has
+            // neither name, the row lookups below throw.
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             // The fallback name may not exist either. The check inside the loop keeps the lookup
             // from throwing, and the address then stays 0.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             // --- DETAY TABLOSU İÇİN HAZIRLIK ---
             DataTable dtDetay = new DataTable();
@@ -115,16 +115,15 @@ namespace JALLETEC
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         });
 
-                        // For an empty or non-numeric baud cell, TryParse overwrites this 2400
-                        // with 0.
+                        // An empty, non-numeric or non-positive baud cell reads at 2400.
                         int cb = 2400;
                         string baudStr = Convert.ToString(row[baudColumnName]);
-                        int.TryParse(baudStr, out cb);
+                        if (!int.TryParse(baudStr, out cb) || cb <= 0) cb = 2400;
 
-                        // A row is usable with a positive primary address, or else with both a
-                        // serial number and a port. Only rows that fail both take the early exit
-                        // and refresh themselves, since they skip the common refresh at the end.
-                        if (primaryAdres <= 0 && (string.IsNullOrEmpty(serialNo) || string.IsNullOrEmpty(portName)))
+                        // A row needs a port, and either a positive primary address or a serial
+                        // number. Only rows that fail take the early exit and refresh themselves,
+                        // since they skip the common refresh at the end.
+                        if (string.IsNullOrEmpty(portName) || (primaryAdres <= 0 && string.IsNullOrEmpty(serialNo)))
                         {
                             string hataMesaji = JALLETEC.Localizations.Localization.msg18;
                             progress.Report(() =>

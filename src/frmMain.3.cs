@@ -35,12 +35,12 @@ namespace JALLETEC
 
             Cursor.Current = Cursors.WaitCursor;
             // Kolon isimleri GridView1 DataTable elemanlarına göre tespit edilir
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             // Both spellings are looked up exactly as the column names appear in dt.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             // Detay Tablosu Hazırlığı
             DataTable dtDetay = new DataTable();
@@ -105,18 +105,18 @@ namespace JALLETEC
 
                         DataRow row = null;
                         string locationStr = string.Empty;
-                        // Progress<T>.Report posts the action to the UI thread and returns at
-                        // once, so row and locationStr are still unset when this call returns.
-                        progress.Report(() => 
+                        // Invoke runs the lookup on the UI thread and waits for it, so row and
+                        // locationStr are set when this call returns, however busy the UI is.
+                        Invoke((Action)(() => 
                         {
                             row = gridView1.GetDataRow(rowHandle);
                             object locObj = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
-                        });
+                        }));
                         
                         int retry = 0;
-                        // Polls up to 10 × 5 = 50 ms for the UI thread to fill row. If the UI is
-                        // busy longer than that, this meter is skipped without a detail row.
+                        // row is null only for a handle that shows no data row. After 10 × 5 ms
+                        // that meter is skipped without a detail row.
                         while (row == null && retry < 10) { System.Threading.Thread.Sleep(5); retry++; }
                         if (row == null) continue; // Eğer hala null ise bu satırı atla
 
@@ -138,9 +138,9 @@ namespace JALLETEC
                         if (!int.TryParse(baudStr, out baudRate) || baudRate <= 0)
                             baudRate = 2400;
 
-                        // A primary address above 0 takes precedence. Without one, secondary
-                        // addressing needs both a serial number and a port.
-                        if (primaryAdres <= 0 && (string.IsNullOrEmpty(serialNo) || string.IsNullOrEmpty(portName)))
+                        // Every row needs a port. A primary address above 0 takes precedence;
+                        // without one, secondary addressing needs a serial number.
+                        if (string.IsNullOrEmpty(portName) || (primaryAdres <= 0 && string.IsNullOrEmpty(serialNo)))
                         {
                             string hataMesaji = Localizations.Localization.msg18;                            progress.Report(() => 
                             {

@@ -37,13 +37,13 @@ namespace JALLETEC
 
             Cursor.Current = Cursors.WaitCursor;
 
-            // These names must match the columns of dt as built for the current language setting.
-            // The primary address column is accepted under either spelling.
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            // These names are taken in whichever language dt was built or loaded in. The primary
+            // address column is accepted under either spelling.
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             // Each run builds a new detail table, and binding it replaces the previous run's log
             // in the lower grid.
@@ -102,18 +102,17 @@ namespace JALLETEC
                         DataRow row = null;
                         string locationStr = string.Empty;
 
-                        // Report only posts this lambda to the UI thread and returns at once, so
-                        // row and locationStr are still null and empty right after this call.
-                        progress.Report(() =>
+                        // Invoke runs this lambda on the UI thread and waits for it, so row and
+                        // locationStr are set right after this call.
+                        Invoke((Action)(() =>
                         {
                             row = gridView1.GetDataRow(rowHandle);
                             object locObj = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
-                        });
+                        }));
 
-                        // The worker polls for up to 10 × 5 ms, about 50 ms, for the UI thread to
-                        // fill in row. If the UI thread is busier than that, row stays null and
-                        // the meter is skipped below with no log entry.
+                        // row is null only for a handle that shows no data row. After 10 × 5 ms
+                        // that meter is skipped below with no log entry.
                         int retryCount = 0;
                         while (row == null && retryCount < 10)
                         {
@@ -137,12 +136,12 @@ namespace JALLETEC
 
                         int baudRate = 2400;
                         string baudStr = System.Convert.ToString(row[baudColumnName]);
-                        int.TryParse(baudStr, out baudRate);
+                        if (!int.TryParse(baudStr, out baudRate) || baudRate <= 0) baudRate = 2400;
 
-                        // A meter is usable with a positive primary address, or with both a serial
-                        // number and a port name. Otherwise it is marked with msg18 and no frame
-                        // is sent.
-                        if (primaryAdres <= 0 && (string.IsNullOrEmpty(serialNo) || string.IsNullOrEmpty(portName)))
+                        // A meter is usable with a port name and either a positive primary address
+                        // or a serial number. Otherwise it is marked with msg18 and no frame is
+                        // sent.
+                        if (string.IsNullOrEmpty(portName) || (primaryAdres <= 0 && string.IsNullOrEmpty(serialNo)))
                         {
                             string hataMesaji = Localizations.Localization.msg18;
                             progress.Report(() =>
@@ -502,6 +501,9 @@ namespace JALLETEC
 
             // 2. UI İŞLEMLERİ İÇİN PROGRESS TANIMLAMASI
             IProgress<Action> progress = new Progress<Action>(action => action.Invoke());
+            // Set by the worker when the port cannot be opened or written, and shown instead of
+            // the success message.
+            string gonderimHatasi = null;
 
             try
             {
@@ -567,6 +569,7 @@ namespace JALLETEC
                         catch (Exception ex)
                         {
                             string hataStr = ex.Message;
+                            gonderimHatasi = hataStr;
                             progress.Report(() =>
                             {
                                 DataRow logRow = dtDetay.NewRow();
@@ -603,6 +606,11 @@ namespace JALLETEC
                 {
                     MessageBox.Show(JALLETEC.Localizations.Localization.msg23, JALLETEC.Localizations.Localization.cap9,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                else if (gonderimHatasi != null)
+                {
+                    lblStatus.Text = portName + (Settings.Default.language == 0 ? " Üzerinden Komut Gönderilemedi: " : " Unable to Send a Command: ") + gonderimHatasi;
+                    MessageBox.Show(lblStatus.Text, Localizations.Localization.cap6, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
                 {

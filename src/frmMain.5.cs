@@ -41,7 +41,7 @@ namespace JALLETEC
             Cursor.Current = Cursors.WaitCursor;
 
             // Sütun başlıkları
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             // Accepts either column spelling. If neither column exists, the new address stays 0
             // for every row.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
@@ -49,7 +49,7 @@ namespace JALLETEC
             string portColumnName = "Port";
             // Column names follow the language setting, so they must match the headers of the
             // loaded table.
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             DataTable dtDetay = new DataTable();
             dtDetay.Columns.Add("Location", typeof(string));
@@ -99,19 +99,19 @@ namespace JALLETEC
                         DataRow row = null;
                         string locationStr = string.Empty;
 
-                        progress.Report(() =>
+                        // Invoke waits until the UI thread has run the lookup.
+                        Invoke((Action)(() =>
                         {
                             row = gridView1.GetDataRow(rowHandle);
                             // The location text is taken from whatever column is currently shown
                             // first.
                             object locVal = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                             locationStr = locVal != null ? locVal.ToString() : string.Empty;
-                        });
+                        }));
 
                         int retryWait = 0;
-                        // Report is asynchronous, so this polls up to 10 times at 5 ms (about 50
-                        // ms) for the UI thread to fill row. If row is still null, the meter is
-                        // skipped without a result entry.
+                        // row is null only for a handle that shows no data row. After 10 × 5 ms
+                        // that meter is skipped without a result entry.
                         while (row == null && retryWait < 10) { Thread.Sleep(5); retryWait++; }
                         if (row == null) continue;
 
@@ -121,10 +121,12 @@ namespace JALLETEC
                         string portNameRaw = Convert.ToString(row[portColumnName]);
                         string portName = portNameRaw != null ? portNameRaw.Trim() : string.Empty;
 
-                        int yeniPrimaryAdres = 0;
+                        // A missing column or a cell that is not a number gives -1, which the range
+                        // check below refuses.
+                        int yeniPrimaryAdres = -1;
                         if (dt.Columns.Contains(primaryColumnName))
                         {
-                            int.TryParse(Convert.ToString(row[primaryColumnName]), out yeniPrimaryAdres);
+                            if (!int.TryParse(Convert.ToString(row[primaryColumnName]), out yeniPrimaryAdres)) yeniPrimaryAdres = -1;
                         }
 
                         int baudRate = 2400;

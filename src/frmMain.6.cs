@@ -38,13 +38,13 @@ namespace JALLETEC
             int toplamSecilen = gridView1.SelectedRowsCount;
             Cursor.Current = Cursors.WaitCursor;
 
-            // Column names follow the language setting and the spelling used in dt. They must
-            // match the columns of the grid's table, or the row lookups below throw.
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            // Column names follow the language and the spelling used in dt. They must match the
+            // columns of the grid's table, or the row lookups below throw.
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             // A fresh detail table replaces the previous run's results. Addr., No, Module, St.-No.
             // and Tariff are int columns, so only numbers or DBNull fit there.
@@ -92,19 +92,19 @@ namespace JALLETEC
 
                         DataRow row = null;
                         string locationStr = string.Empty;
-                        progress.Report(() =>
+                        // Invoke waits until the UI thread has run the lookup.
+                        Invoke((Action)(() =>
                         {
                             row = gridView1.GetDataRow(rowHandle);
                             // Location comes from whichever column is shown first, so it follows
                             // the user's column order.
                             object locObj = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
-                        });
+                        }));
 
                         int waitCount = 0;
-                        // Report is asynchronous, so the worker polls for up to about 10 x 5 ms =
-                        // 50 ms for the UI thread to fill row. If it is still null after that, the
-                        // meter is skipped without a detail row.
+                        // row is null only for a handle that shows no data row. After 10 x 5 ms
+                        // that meter is skipped without a detail row.
                         while (row == null && waitCount < 10)
                         {
                             Thread.Sleep(5);
@@ -128,11 +128,11 @@ namespace JALLETEC
 
                         int baudRate = 2400;
                         string baudStr = Convert.ToString(row[baudColumnName]);
-                        int.TryParse(baudStr, out baudRate);
+                        if (!int.TryParse(baudStr, out baudRate) || baudRate <= 0) baudRate = 2400;
 
-                        // A row is rejected only when it has neither a primary address nor both a
-                        // serial number and a port.
-                        if (primaryAdres <= 0 && (string.IsNullOrEmpty(serialNo) || string.IsNullOrEmpty(comPort)))
+                        // A row is rejected when it has no port, or neither a primary address nor
+                        // a serial number.
+                        if (string.IsNullOrEmpty(comPort) || (primaryAdres <= 0 && string.IsNullOrEmpty(serialNo)))
                         {
                             string hataMesaji = Localizations.Localization.msg18;
                             progress.Report(() =>
@@ -508,6 +508,9 @@ namespace JALLETEC
                 int.TryParse(txtWaitTime.Text, out waitTime);
 
             IProgress<Action> progress = new Progress<Action>(action => action.Invoke());
+            // Set by the worker when the port cannot be opened or written, and shown instead of
+            // the success message.
+            string gonderimHatasi = null;
 
             try
             {
@@ -592,6 +595,7 @@ namespace JALLETEC
                             // Covers a failed Open and a failed Write alike. The port name is put
                             // into the description.
                             string hataStr = ex.Message;
+                            gonderimHatasi = hataStr;
                             progress.Report(() =>
                             {
                                 DataRow detayRow = dtDetay.NewRow();
@@ -628,6 +632,11 @@ namespace JALLETEC
                 if (token.IsCancellationRequested)
                 {
                     MessageBox.Show(Localizations.Localization.msg23, Localizations.Localization.cap9, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                else if (gonderimHatasi != null)
+                {
+                    lblStatus.Text = portName + (Settings.Default.language == 0 ? " Üzerinden Komut Gönderilemedi: " : " Unable to Send a Command: ") + gonderimHatasi;
+                    MessageBox.Show(lblStatus.Text, Localizations.Localization.cap6, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
                 {

@@ -42,13 +42,13 @@ namespace JALLETEC
             int toplamSecilen = gridView1.SelectedRowsCount;
             Cursor.Current = Cursors.WaitCursor;
 
-            // Column names depend on the UI language and on which primary-address spelling the
-            // table has.
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            // Column names depend on the language and on which primary-address spelling the table
+            // has.
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             DataTable dtDetay = new DataTable();
             dtDetay.Columns.Add("Location", typeof(string));
@@ -97,18 +97,17 @@ namespace JALLETEC
 
                         DataRow row = null;
                         string locationStr = string.Empty;
-                        ((IProgress<Action>)progress).Report(() => 
+                        Invoke((Action)(() => 
                         {
-                             // Grid reads must happen on the UI thread, so they run inside the
-                             // Report callback rather than on the worker.
+                             // Grid reads must happen on the UI thread, so they run inside an
+                             // Invoke, which waits for them, rather than on the worker.
                              row = gridView1.GetDataRow(rowHandle);
                              var locObj = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                              locationStr = locObj != null ? locObj.ToString() : string.Empty;
-                        });
+                        }));
 
-                        // Because Report only posts, row stays null until the UI thread runs the
-                        // callback. The worker polls up to 10 × 5 ms = 50 ms for it. If the UI is
-                        // busier than that, the meter is skipped without a result row.
+                        // row is null only for a handle that shows no data row. After 10 × 5 ms
+                        // that meter is skipped without a result row.
                         int ay = 0;
                         while (row == null && ay < 10)
                         {
@@ -131,7 +130,7 @@ namespace JALLETEC
 
                         int baudRateSayac = 2400;
                         string baudStr = Convert.ToString(row[baudColumnName]);
-                        int.TryParse(baudStr, out baudRateSayac);
+                        if (!int.TryParse(baudStr, out baudRateSayac) || baudRateSayac <= 0) baudRateSayac = 2400;
 
                         // Accepted rows need a primary address of 1–250, a port name, and an ID of
                         // 1–8 characters. Anything else is reported in the row and detail grid

@@ -28,13 +28,13 @@ namespace JALLETEC
             int basariliSayac = 0; int toplamSecilen = gridView1.SelectedRowsCount;
             Cursor.Current = Cursors.WaitCursor;
 
-            // The serial and baud column names follow the current language setting. The primary
-            // address column name is instead probed on the table itself.
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            // The serial, baud and primary address column names are probed on the table itself,
+            // which may have been built or loaded in the other language.
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             DataTable dtDetay = new DataTable();
             dtDetay.Columns.Add("Location", typeof(string)); dtDetay.Columns.Add("Addr.", typeof(int));
@@ -73,18 +73,18 @@ namespace JALLETEC
                         string locationStr = string.Empty;
 
                         // Grid access must happen on the UI thread. The worker hands the lookup
-                        // over and then waits for row to be set.
-                        progress.Report(() => {
+                        // over and Invoke waits until it has run.
+                        Invoke((Action)(() => {
                             row = gridView1.GetDataRow(rowHandle);
                             // The location is whatever the first visible column holds, so
                             // reordering the columns changes what is logged.
                             object locObj = gridView1.GetRowCellValue(rowHandle, gridView1.GetVisibleColumn(0));
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
-                        });
+                        }));
 
                         int waitCount = 0;
-                        // The worker polls at most 10 × 5 ms = 50 ms. If the UI thread is busy for
-                        // longer, the meter is skipped without any message.
+                        // row is null only for a handle that shows no data row. After 10 × 5 ms
+                        // that meter is skipped without any message.
                         while (row == null && waitCount < 10) { System.Threading.Thread.Sleep(5); waitCount++; }
                         if (row == null) continue;
 
@@ -93,8 +93,8 @@ namespace JALLETEC
 
                         int primaryAdres = 0;
                         if (dt.Columns.Contains(primaryColumnName)) int.TryParse(Convert.ToString(row[primaryColumnName]), out primaryAdres);
-                        // A baud cell that is not a number leaves 0 rather than the 2400 default.
-                        int rowBaudRate = 2400; string rowBaudStr = Convert.ToString(row[baudColumnName]); int.TryParse(rowBaudStr, out rowBaudRate);
+                        // A baud cell that is not a positive number reads at the 2400 default.
+                        int rowBaudRate = 2400; string rowBaudStr = Convert.ToString(row[baudColumnName]); if (!int.TryParse(rowBaudStr, out rowBaudRate) || rowBaudRate <= 0) rowBaudRate = 2400;
 
                         // Only addresses 1–250 are sent as a primary address. Anything else, or a
                         // row without a port, gets an error row and no bus traffic.
@@ -312,9 +312,9 @@ namespace JALLETEC
             string portName = cmbComPort.Text.Trim(); int baudRate = 2400; int.TryParse(cmbBaudRate.Text, out baudRate);
             int waitTime = 100; if (!string.IsNullOrEmpty(txtWaitTime.Text)) int.TryParse(txtWaitTime.Text, out waitTime);
 
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
-            string portColumnName = "Port"; string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate"; string dataColumnName = "Data";
+            string portColumnName = "Port"; string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate"; string dataColumnName = "Data";
 
             DataTable dtDetay = new DataTable();
             dtDetay.Columns.Add("Location", typeof(string)); dtDetay.Columns.Add("Addr.", typeof(int));
@@ -334,6 +334,8 @@ namespace JALLETEC
             }
 
             IProgress<Action> progress = new Progress<Action>(action => action());
+            // Set by the worker when the port or the scan fails, and shown instead of the summary.
+            string taramaHatasi = null;
 
             try
             {
@@ -396,6 +398,7 @@ namespace JALLETEC
 
                             // A scan failure adds a single error row to the detail grid. The meter
                             // list keeps whatever was found before the failure.
+                            taramaHatasi = hataStr;
                             progress.Report(() => {
                                 DataRow hataRow = dtDetay.NewRow();
                                 if (Settings.Default.language == 0) hataRow["Location"] = "TARAMA HATASI";
@@ -419,6 +422,11 @@ namespace JALLETEC
                 if (token.IsCancellationRequested)
                 {
                     MessageBox.Show(Localizations.Localization.msg23, Localizations.Localization.cap9, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                else if (taramaHatasi != null)
+                {
+                    lblStatus.Text = taramaHatasi;
+                    MessageBox.Show(taramaHatasi, Localizations.Localization.cap6, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
                 {

@@ -345,12 +345,12 @@ namespace JALLETEC
             int waitTime = 100;
             if (!string.IsNullOrEmpty(txtWaitTime.Text)) int.TryParse(txtWaitTime.Text, out waitTime);
 
-            string serialColumnName = Settings.Default.language == 0 ? "Seri No" : "Serial No";
+            string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
             // The primary address column name is taken from whichever spelling the main table
             // already has.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string portColumnName = "Port";
-            string baudColumnName = Settings.Default.language == 0 ? "Baud Hızı" : "Baud Rate";
+            string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
             string dataColumnName = "Data"; // Ana tablodaki Data kolonu          
 
             DataTable dtDetay = new DataTable();
@@ -380,6 +380,9 @@ namespace JALLETEC
             // Progress captures the UI synchronization context here. The reported actions
             // therefore run on the UI thread while the search runs on a pool thread.
             IProgress<Action> progress = new Progress<Action>(action => action());
+            // Set by the worker when the port or the search fails; its error box then stands
+            // instead of the summary.
+            bool aramaHatasi = false;
 
             try
             {
@@ -391,15 +394,16 @@ namespace JALLETEC
                     {
                         if (!seriCom.OpenPort(portName, baudRate))
                         {
+                            aramaHatasi = true;
                             if (Settings.Default.language == 0)
                             {
-                                lblStatus.Text = portName + " Port Bağlantı Hatası !";
+                                Invoke((Action)(() => lblStatus.Text = portName + " Port Bağlantı Hatası !"));
                                 progress.Report(() => { lblStatus.Text = portName + " Port Bağlantı Hatası !"; });
                                 progress.Report(() => { MessageBox.Show("PORT BAĞLANTI HATASI !", Localization.cap9, MessageBoxButtons.OK, MessageBoxIcon.Information); });
                             }
                             else
                             {
-                                lblStatus.Text = portName + " Port Connection Error !";
+                                Invoke((Action)(() => lblStatus.Text = portName + " Port Connection Error !"));
                                 progress.Report(() => { lblStatus.Text = portName + " Port Connection Error !"; });
                                 progress.Report(() => { MessageBox.Show("PORT CONNECTION ERROR !", Localization.cap9, MessageBoxButtons.OK, MessageBoxIcon.Information); });
                             }
@@ -440,6 +444,7 @@ namespace JALLETEC
                         }
                         catch (Exception seriEx)
                         {
+                            aramaHatasi = true;
                             progress.Report(() =>
                             {
                                 MessageBox.Show("M-Bus Sorgulama Hatası: " + seriEx.Message, Localization.cap8, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -464,7 +469,7 @@ namespace JALLETEC
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Warning);
                 }
-                else
+                else if (!aramaHatasi)
                 {
                     // ==========================================
                     // NİHAİ SONUÇ ÖZETİ

@@ -364,7 +364,9 @@ namespace JALLETEC
             DataTable dt = gridControl1.DataSource as DataTable;
             if (dt == null) return;
 
-            int seciliSatir = gridView1.FocusedRowHandle;
+            // The focused row's index in dt, which differs from its row handle when the grid is
+            // sorted or filtered.
+            int seciliSatir = dt.Rows.IndexOf(gridView1.GetDataRow(gridView1.FocusedRowHandle));
 
             DataRow newRow = dt.NewRow();
 
@@ -377,11 +379,11 @@ namespace JALLETEC
             // Seçili bir satır varsa (0'dan büyükse) araya ekle, yoksa en alta ekle.
             if (seciliSatir >= 0 && seciliSatir < dt.Rows.Count)
             {
-                // The focused row handle is used directly as the index in dt.Rows. The new row
-                // takes that index and pushes the selected row down by one.
+                // The new row takes the focused row's index in dt.Rows and pushes that row down
+                // by one.
                 dt.Rows.InsertAt(newRow, seciliSatir);
                 gridControl1.RefreshDataSource();
-                gridView1.FocusedRowHandle = seciliSatir; // Yeni eklenen satırı seçili tut
+                gridView1.FocusedRowHandle = gridView1.GetRowHandle(seciliSatir); // Yeni eklenen satırı seçili tut
             }
             else
             {
@@ -549,7 +551,15 @@ namespace JALLETEC
             {
                 using (SerialPort _test = new SerialPort(selectedPort))
                 {
-                    _test.Open();
+                    // A port that is listed but cannot be opened, for example one in use, stays
+                    // closed and is reported with msg6.
+                    try
+                    {
+                        _test.Open();
+                    }
+                    catch (Exception)
+                    {
+                    }
 
                     if (_test.IsOpen)
                     {

@@ -15,6 +15,8 @@ namespace JALLETEC.Tests
         {
             Task<string> summary = Ui.Answer(DialogResult.OK);
             Ui.Click(form, item);
+            // The UI thread is busy for a while, and the job must still reach every meter.
+            System.Threading.Thread.Sleep(300);
             string text = await summary;
             await Ui.Idle(form);
             return text;
@@ -29,11 +31,13 @@ namespace JALLETEC.Tests
                 {
                     DataRow primary = Ui.AddMeter(form, "1", "", line.Port);
                     DataRow secondary = Ui.AddMeter(form, "0", "12345699", line.Port);
-                    Ui.SelectRows(form, 0, 1);
+                    DataRow noPort = Ui.AddMeter(form, "2", "", "");
+                    Ui.SelectRows(form, 0, 1, 2);
                     Assert.Equal("Transaction Result: The SND_NKE reset process is complete.", await Run(form, "sNDNKEToAddrToolStripMenuItem"));
-                    Assert.Equal("SND_NKE successfully applied to 2 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("SND_NKE successfully applied to 2 of 3 selected meters.", Ui.Status(form));
                     Assert.Equal("Reset (E5)", primary["Data"]);
                     Assert.Equal("Reset (E5)", secondary["Data"]);
+                    Assert.Equal("Error: no port, or neither a primary address nor a serial number.", noPort["Data"]);
                     Assert.Contains("10 40 FD 3D 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
                 });
             }
@@ -53,6 +57,13 @@ namespace JALLETEC.Tests
                     Assert.Equal("Broadcast reset command successfully sent once through port " + line.Port + ".", Ui.Status(form));
                     Assert.Equal(255, Ui.Results(form).Rows.Cast<DataRow>().Single()["Addr."]);
                     Assert.Contains("10 40 FF 3F 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+
+                    string unopenable = Ui.UnopenablePort();
+                    Ui.Click(form, "simpleButton1");
+                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = unopenable;
+                    Assert.StartsWith("Error: " + unopenable + " Unable to Send a Command: ", await Run(form, "sNDNKEToAllToolStripMenuItem"));
+                    System.IO.File.Delete(unopenable);
+                    Assert.StartsWith(unopenable + " Unable to Send a Command: ", Ui.Status(form));
                 });
             }
         }
@@ -66,9 +77,11 @@ namespace JALLETEC.Tests
                 {
                     DataRow primary = Ui.AddMeter(form, "1", "", line.Port);
                     DataRow secondary = Ui.AddMeter(form, "0", "12345699", line.Port);
-                    Ui.SelectRows(form, 0, 1);
+                    DataRow noPort = Ui.AddMeter(form, "2", "", "");
+                    Ui.SelectRows(form, 0, 1, 2);
                     Assert.Equal("Transaction Result: The application reset is complete.", await Run(form, "applicationResetToAddrToolStripMenuItem"));
-                    Assert.Equal("Application Reset successfully applied to 2 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("Application Reset successfully applied to 2 of 3 selected meters.", Ui.Status(form));
+                    Assert.Equal("Error: no port, or neither a primary address nor a serial number.", noPort["Data"]);
                     Assert.Equal("Reset (E5)", primary["Data"]);
                     Assert.Equal("Reset (E5)", secondary["Data"]);
                     string log = Ui.Get<RichTextBox>(form, "rchHexKod").Text;
@@ -90,6 +103,12 @@ namespace JALLETEC.Tests
                     await Run(form, "applicationResetToAllToolStripMenuItem");
                     Assert.Equal("Application Reset ALL command successfully sent once through port " + line.Port + ".", Ui.Status(form));
                     Assert.Contains("68 03 03 68 53 FF 50 A2 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+
+                    string unopenable = Ui.UnopenablePort();
+                    Ui.Click(form, "simpleButton1");
+                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = unopenable;
+                    Assert.StartsWith("Error: " + unopenable + " Unable to Send a Command: ", await Run(form, "applicationResetToAllToolStripMenuItem"));
+                    System.IO.File.Delete(unopenable);
                 });
             }
         }
@@ -103,11 +122,13 @@ namespace JALLETEC.Tests
                 {
                     DataRow meter = Ui.AddMeter(form, "7", "12345699", line.Port);
                     DataRow invalid = Ui.AddMeter(form, "251", "12345678", line.Port);
-                    Ui.SelectRows(form, 0, 1);
+                    DataRow empty = Ui.AddMeter(form, "", "12345678", line.Port);
+                    Ui.SelectRows(form, 0, 1, 2);
                     await Run(form, "setAddrViaIDToolStripMenuItem");
-                    Assert.Equal("Primary Address successfully changed for 1 of 2 selected meters.", Ui.Status(form));
+                    Assert.Equal("Primary Address successfully changed for 1 of 3 selected meters.", Ui.Status(form));
                     Assert.Equal("Appointed (7)", meter["Data"]);
                     Assert.Equal("Invalid Address/Information!", invalid["Data"]);
+                    Assert.Equal("Invalid Address/Information!", empty["Data"]);
                     Assert.Contains("68 06 06 68 73 FD 51 01 7A 07 43 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
 
                     meter["Serial No"] = "";

@@ -57,6 +57,17 @@ namespace JALLETEC.Tests
             return "/dev/ttyUSB" + Interlocked.Increment(ref ports);
         }
 
+        /// <summary>
+        /// A listed serial port name that cannot be opened: a link to /dev/null, which is no
+        /// terminal. The caller deletes it.
+        /// </summary>
+        public static string UnopenablePort()
+        {
+            string port = NewPortName();
+            Process.Start("ln", "-sf /dev/null " + port).WaitForExit();
+            return port;
+        }
+
         public static string Repo
         {
             get

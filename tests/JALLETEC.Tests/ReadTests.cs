@@ -24,11 +24,13 @@ namespace JALLETEC.Tests
                     DataRow primary = Ui.AddMeter(form, "1", "", line.Port);
                     DataRow secondary = Ui.AddMeter(form, "0", "12345699", line.Port);
                     DataRow absent = Ui.AddMeter(form, "9", "", line.Port);
+                    DataRow noPort = Ui.AddMeter(form, "2", "", "");
                     var summary = Ui.Answer(DialogResult.OK);
                     Ui.Click(form, "simpleButton3");
                     Assert.Equal("Result: Reading of all meters is complete.", await summary);
 
-                    Assert.Equal("Total 3 meters processed, 2 read successfully.", Ui.Status(form));
+                    Assert.Equal("Total 4 meters processed, 2 read successfully.", Ui.Status(form));
+                    Assert.Equal("Error: no port, or neither a primary address nor a serial number.", noPort["Data"]);
                     Assert.Equal("4", primary["Data"]);
                     Assert.Equal("12345678", primary["Serial No"]);
                     Assert.Equal("ABC", primary["Manufacturer"]);
@@ -64,6 +66,8 @@ namespace JALLETEC.Tests
                     Ui.Get<ContextMenuStrip>(form, "contextMenuStrip1").Close();
                     Task<string> summary = Ui.Answer(DialogResult.OK);
                     Ui.Click(form, "readSlave");
+                    // The UI thread is busy for a while, and the job must still reach every meter.
+                    System.Threading.Thread.Sleep(300);
                     Assert.Equal("Result: Reading of the selected meters is complete.", await summary);
                     Assert.Equal("Selected 2 meters processed, 2 read successfully.", Ui.Status(form));
                     Assert.Equal("3", selected["Data"]);
@@ -86,12 +90,26 @@ namespace JALLETEC.Tests
                     Ui.SelectRows(form, 0, 1, 2);
                     Task<string> summary = Ui.Answer(DialogResult.OK);
                     Ui.Click(form, "readPrimaryAddrToolStripMenuItem");
+                    System.Threading.Thread.Sleep(300);
                     await summary;
                     Assert.Equal("Direct primary reading completed for 1 of 3 selected meters.", Ui.Status(form));
                     Assert.Equal("4", meter["Data"]);
                     Assert.Equal("Invalid P. Address!", zero["Data"]);
                     Assert.Equal("Invalid P. Address!", high["Data"]);
                     Assert.DoesNotContain("10 7B 00", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
+
+                    // A list saved in Turkish and loaded in English is read under its own column names.
+                    await Ui.Idle(form);
+                    string path = System.IO.Path.GetTempFileName();
+                    System.IO.File.WriteAllLines(path, new[] { "Abone;Primary Adres;Seri No;Baud Hızı;Data;Port", "Hall;1;;;;" + line.Port });
+                    Task<string> dialog = Ui.AnswerFile(path);
+                    Ui.Click(form, "simpleButton9");
+                    await dialog;
+                    Ui.SelectRows(form, 0);
+                    summary = Ui.Answer(DialogResult.OK);
+                    Ui.Click(form, "readPrimaryAddrToolStripMenuItem");
+                    await summary;
+                    Assert.Equal("12345678", Ui.List(form).Rows[0]["Seri No"]);
                 });
             }
         }

@@ -94,6 +94,13 @@ namespace JALLETEC.Tests
                 System.Threading.Thread.Sleep(500);
                 Ui.Click(form, "simpleButton2");
                 Assert.Equal("The selected port is not present. It may have been unplugged.", Ui.Status(form));
+
+                string unopenable = Ui.UnopenablePort();
+                Ui.Click(form, "simpleButton1");
+                ports.SelectedItem = unopenable;
+                Ui.Click(form, "simpleButton2");
+                System.IO.File.Delete(unopenable);
+                Assert.Equal("The port could not be opened.", Ui.Status(form));
                 return Task.CompletedTask;
             });
         }

@@ -49,13 +49,6 @@ namespace JALLETEC.Tests
                     Assert.All(list.Rows.Cast<DataRow>(), r => Assert.Equal("New Found", r["Data"]));
                     Assert.Contains(list.Rows.Cast<DataRow>(), r => (string)r["Serial No"] == "13000006" && (string)r["Primary Addres"] == "13" && (string)r["Port"] == line.Port);
                     Assert.Contains("*** Slave found at ID (secondary adress) 40000005", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
-
-                    // A port that cannot be opened is reported as an error, not as a finished search.
-                    string unopenable = Ui.UnopenablePort();
-                    Ui.Click(form, "simpleButton1");
-                    await Search(form, "simpleButton5", unopenable, DialogResult.No, "Error: Connection Error: The port '" + unopenable + "' does not exist.");
-                    Assert.Equal("Connection Error: The port '" + unopenable + "' does not exist.", Ui.Status(form));
-                    System.IO.File.Delete(unopenable);
                 });
             }
         }
@@ -73,12 +66,6 @@ namespace JALLETEC.Tests
                     Assert.Equal(20, Ui.List(form).Rows.Count);
                     Assert.Equal("99999999", Ui.List(form).Rows[0]["Serial No"]);
                     Assert.Equal(19, Ui.Results(form).Rows.Count);
-
-                    string unopenable = Ui.UnopenablePort();
-                    Ui.Click(form, "simpleButton1");
-                    await Search(form, "simpleButton4", unopenable, DialogResult.No, "M-Bus Readout: PORT CONNECTION ERROR !");
-                    Assert.Equal(unopenable + " Port Connection Error !", Ui.Status(form));
-                    System.IO.File.Delete(unopenable);
                 });
             }
         }

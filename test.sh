@@ -11,7 +11,7 @@ xvfb=$!
 trap 'kill $xvfb' EXIT
 until [ -s "$work/display" ]; do sleep 0.1; done
 export DISPLAY=":$(cat "$work/display")"
-for _ in $(seq 100); do xdotool getmouselocation >/dev/null 2>&1 && break; sleep 0.1; done
+for _ in $(seq 300); do xdotool getmouselocation >/dev/null 2>&1 && break; sleep 0.1; done
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 runner="${packages%/}/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe"
 LD_PRELOAD="$PWD/build/ptyserial.so" mono "$runner" tests/JALLETEC.Tests/bin/Release/net48/JALLETEC.Tests.dll -noshadow -parallel none "$@"

@@ -42,13 +42,12 @@ namespace JALLETEC
 
             // Sütun başlıkları
             string serialColumnName = dt.Columns.Contains("Seri No") ? "Seri No" : "Serial No";
-            // Accepts either column spelling. If neither column exists, the new address stays 0
-            // for every row.
+            // Accepts either column spelling. If neither column exists, every row is refused as
+            // having no valid address.
             string primaryColumnName = dt.Columns.Contains("Primary Adres") ? "Primary Adres" : "Primary Addres";
             string dataColumnName = "Data";
             string portColumnName = "Port";
-            // Column names follow the language setting, so they must match the headers of the
-            // loaded table.
+            // Column names follow the language the loaded table has, so they match its headers.
             string baudColumnName = dt.Columns.Contains("Baud Hızı") ? "Baud Hızı" : "Baud Rate";
 
             DataTable dtDetay = new DataTable();

@@ -58,9 +58,7 @@ namespace JALLETEC.Tests
                     Assert.Equal(255, Ui.Results(form).Rows.Cast<DataRow>().Single()["Addr."]);
                     Assert.Contains("10 40 FF 3F 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
 
-                    string unopenable = Ui.UnopenablePort();
-                    Ui.Click(form, "simpleButton1");
-                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = unopenable;
+                    string unopenable = Ui.ChooseUnopenablePort(form);
                     Assert.StartsWith("Error: " + unopenable + " Unable to Send a Command: ", await Run(form, "sNDNKEToAllToolStripMenuItem"));
                     System.IO.File.Delete(unopenable);
                     Assert.StartsWith(unopenable + " Unable to Send a Command: ", Ui.Status(form));
@@ -104,9 +102,7 @@ namespace JALLETEC.Tests
                     Assert.Equal("Application Reset ALL command successfully sent once through port " + line.Port + ".", Ui.Status(form));
                     Assert.Contains("68 03 03 68 53 FF 50 A2 16", Ui.Get<RichTextBox>(form, "rchHexKod").Text);
 
-                    string unopenable = Ui.UnopenablePort();
-                    Ui.Click(form, "simpleButton1");
-                    Ui.Get<ComboBox>(form, "cmbComPort").SelectedItem = unopenable;
+                    string unopenable = Ui.ChooseUnopenablePort(form);
                     Assert.StartsWith("Error: " + unopenable + " Unable to Send a Command: ", await Run(form, "applicationResetToAllToolStripMenuItem"));
                     System.IO.File.Delete(unopenable);
                 });

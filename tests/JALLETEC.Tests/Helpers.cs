@@ -58,13 +58,15 @@ namespace JALLETEC.Tests
         }
 
         /// <summary>
-        /// A listed serial port name that cannot be opened: a link to /dev/null, which is no
-        /// terminal. The caller deletes it.
+        /// Makes a serial port that is listed but cannot be opened (a link to /dev/null, which is
+        /// no terminal), refreshes the form's port list and chooses it. The caller deletes it.
         /// </summary>
-        public static string UnopenablePort()
+        public static string ChooseUnopenablePort(frmMain form)
         {
             string port = NewPortName();
             Process.Start("ln", "-sf /dev/null " + port).WaitForExit();
+            Click(form, "simpleButton1");
+            Get<ComboBox>(form, "cmbComPort").SelectedItem = port;
             return port;
         }
 

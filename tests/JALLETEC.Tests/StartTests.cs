@@ -95,9 +95,7 @@ namespace JALLETEC.Tests
                 Ui.Click(form, "simpleButton2");
                 Assert.Equal("The selected port is not present. It may have been unplugged.", Ui.Status(form));
 
-                string unopenable = Ui.UnopenablePort();
-                Ui.Click(form, "simpleButton1");
-                ports.SelectedItem = unopenable;
+                string unopenable = Ui.ChooseUnopenablePort(form);
                 Ui.Click(form, "simpleButton2");
                 System.IO.File.Delete(unopenable);
                 Assert.Equal("The port could not be opened.", Ui.Status(form));

@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 ./build.sh
 work=$(mktemp -d)
 export XDG_CONFIG_HOME="$work" XDG_DATA_HOME="$work"
-Xvfb -displayfd 3 -screen 0 1400x900x24 -nolisten tcp 3>"$work/display" >"$work/xvfb.log" 2>&1 &
+Xvfb -displayfd 3 -screen 0 1400x900x24 -nolisten tcp -noreset 3>"$work/display" >"$work/xvfb.log" 2>&1 &
 xvfb=$!
 trap 'kill $xvfb' EXIT
 until [ -s "$work/display" ]; do sleep 0.1; done

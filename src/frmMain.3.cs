@@ -114,11 +114,9 @@ namespace JALLETEC
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         }));
                         
-                        int retry = 0;
-                        // row is null only for a handle that shows no data row. After 10 × 5 ms
-                        // that meter is skipped without a detail row.
-                        while (row == null && retry < 10) { System.Threading.Thread.Sleep(5); retry++; }
-                        if (row == null) continue; // Eğer hala null ise bu satırı atla
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped without a detail row.
+                        if (row == null) continue; // Eğer null ise bu satırı atla
 
                         string serialNo = Convert.ToString(row[serialColumnName])?.Trim() ?? string.Empty;
                         string portName = Convert.ToString(row[portColumnName])?.Trim() ?? string.Empty;

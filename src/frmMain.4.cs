@@ -111,15 +111,8 @@ namespace JALLETEC
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         }));
 
-                        // row is null only for a handle that shows no data row. After 10 × 5 ms
-                        // that meter is skipped below with no log entry.
-                        int retryCount = 0;
-                        while (row == null && retryCount < 10)
-                        {
-                            Thread.Sleep(5);
-                            retryCount++;
-                        }
-
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped below with no log entry.
                         if (row == null)
                             continue;
 

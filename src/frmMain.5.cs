@@ -108,10 +108,8 @@ namespace JALLETEC
                             locationStr = locVal != null ? locVal.ToString() : string.Empty;
                         }));
 
-                        int retryWait = 0;
-                        // row is null only for a handle that shows no data row. After 10 × 5 ms
-                        // that meter is skipped without a result entry.
-                        while (row == null && retryWait < 10) { Thread.Sleep(5); retryWait++; }
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped without a result entry.
                         if (row == null) continue;
 
                         string serialNoRaw = Convert.ToString(row[serialColumnName]);

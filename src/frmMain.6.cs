@@ -102,15 +102,8 @@ namespace JALLETEC
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         }));
 
-                        int waitCount = 0;
-                        // row is null only for a handle that shows no data row. After 10 x 5 ms
-                        // that meter is skipped without a detail row.
-                        while (row == null && waitCount < 10)
-                        {
-                            Thread.Sleep(5);
-                            waitCount++;
-                        }
-
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped without a detail row.
                         if (row == null) continue;
 
                         // A DBNull cell becomes an empty string, which the check below treats as

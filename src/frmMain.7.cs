@@ -106,15 +106,8 @@ namespace JALLETEC
                              locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         }));
 
-                        // row is null only for a handle that shows no data row. After 10 × 5 ms
-                        // that meter is skipped without a result row.
-                        int ay = 0;
-                        while (row == null && ay < 10)
-                        {
-                            Thread.Sleep(5);
-                            ay++;
-                        }
-
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped without a result row.
                         if (row == null) continue;
 
                         string yeniSerialNo = Convert.ToString(row[serialColumnName])?.Trim() ?? string.Empty;

@@ -82,10 +82,8 @@ namespace JALLETEC
                             locationStr = locObj != null ? locObj.ToString() : string.Empty;
                         }));
 
-                        int waitCount = 0;
-                        // row is null only for a handle that shows no data row. After 10 × 5 ms
-                        // that meter is skipped without any message.
-                        while (row == null && waitCount < 10) { System.Threading.Thread.Sleep(5); waitCount++; }
+                        // Invoke has run the lookup, so row is null only for a handle that shows no data
+                        // row. That meter is skipped without any message.
                         if (row == null) continue;
 
                         string serialNo = Convert.ToString(row[serialColumnName])?.Trim() ?? string.Empty;

@@ -23,7 +23,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J22_SndNkeResetsSelectedMetersByAddressAndBySerialNumber()
+        public void SndNkeResetsSelectedMetersByAddressAndBySerialNumber()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -44,7 +44,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J23_SndNkeBroadcastGoesOnceToTheChosenPort()
+        public void SndNkeBroadcastGoesOnceToTheChosenPort()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -67,7 +67,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J24_ApplicationResetResetsSelectedMeters()
+        public void ApplicationResetResetsSelectedMeters()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -90,7 +90,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J25_ApplicationResetBroadcastGoesOnceToTheChosenPort()
+        public void ApplicationResetBroadcastGoesOnceToTheChosenPort()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -110,7 +110,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J26_SetPrimaryAddressBySerialNumberAndReadItBack()
+        public void SetPrimaryAddressBySerialNumberAndReadItBack()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -137,7 +137,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J27_SetSerialNumberByPrimaryAddressAndReadItBack()
+        public void SetSerialNumberByPrimaryAddressAndReadItBack()
         {
             using (MeterLine line = new MeterLine(Meters))
             {

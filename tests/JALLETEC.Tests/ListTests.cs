@@ -22,7 +22,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J9_RightClickOnARowCellOpensTheContextMenu()
+        public void RightClickOnARowCellOpensTheContextMenu()
         {
             Ui.Run(1, form =>
             {
@@ -45,7 +45,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J10_InsertPutsANewMeterAboveTheFocusedRow()
+        public void InsertPutsANewMeterAboveTheFocusedRow()
         {
             Ui.Run(1, form =>
             {
@@ -66,7 +66,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J11_AddPutsANewMeterAtTheEndAndFocusesIt()
+        public void AddPutsANewMeterAtTheEndAndFocusesIt()
         {
             Ui.Run(1, form =>
             {
@@ -82,7 +82,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J12_DeleteRemovesTheSelectedMetersAfterConfirmation()
+        public void DeleteRemovesTheSelectedMetersAfterConfirmation()
         {
             Ui.Run(1, async form =>
             {
@@ -105,7 +105,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J13_ClearEmptiesTheListOnlyOnYes()
+        public void ClearEmptiesTheListOnlyOnYes()
         {
             Ui.Run(1, async form =>
             {
@@ -125,7 +125,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J14_SaveListWritesCsvWithTheChosenSeparator()
+        public void SaveListWritesCsvWithTheChosenSeparator()
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
             Ui.Run(1, async form =>
@@ -142,7 +142,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J15_LoadListReadsCsvAndRefusesAnEmptyFile()
+        public void LoadListReadsCsvAndRefusesAnEmptyFile()
         {
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, new[] { "\"Location\";Primary Addres;Serial No", "Hall;1;12345678", "", "bad;line" });
@@ -168,7 +168,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J16_RemoveDuplicatesKeepsTheFirstRowOfEachSerialAndAddressPair()
+        public void RemoveDuplicatesKeepsTheFirstRowOfEachSerialAndAddressPair()
         {
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, new[] { "A;B", "1;2" });
@@ -192,7 +192,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J17_RowsAreColouredByTheirDataCell()
+        public void RowsAreColouredByTheirDataCell()
         {
             Ui.Run(1, form =>
             {

@@ -11,7 +11,7 @@ namespace JALLETEC.Tests
     public class LogTests
     {
         [Fact]
-        public void J30_HexLogIsCopiedToTheClipboardAndCleared()
+        public void HexLogIsCopiedToTheClipboardAndCleared()
         {
             Ui.Run(1, form =>
             {
@@ -27,7 +27,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J31_ResultTableIsSavedAsCsvAndCleared()
+        public void ResultTableIsSavedAsCsvAndCleared()
         {
             string serials = Path.GetTempFileName();
             File.WriteAllLines(serials, new[] { "ID-no.;Location", "12345678;Hall" });
@@ -50,7 +50,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J32_SerialNumberCsvFillsTheResultTable()
+        public void SerialNumberCsvFillsTheResultTable()
         {
             string serials = Path.GetTempFileName();
             File.WriteAllLines(serials, new[] { "Serial No", "12345678", "87654321" });

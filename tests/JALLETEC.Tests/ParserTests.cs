@@ -23,7 +23,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J33_ParseResponseGivesHeaderAndScaledRecords()
+        public void ParseResponseGivesHeaderAndScaledRecords()
         {
             Settings.Default.language = 1;
             List<MBusDataRecord> records = MBusParserFixed.ParseResponse(Frame(0x04, 0x13, 0x39, 0x30, 0x00, 0x00, 0x02, 0x5A, 0xD7, 0x00));
@@ -143,7 +143,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J34_ValueTypeAndVifLookups()
+        public void ValueTypeAndVifLookups()
         {
             Assert.Equal("UINT", MBusValueType.GetType(0x44));
             Assert.Equal("FLOAT", MBusValueType.GetType(0x05));

@@ -60,7 +60,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J3_ExitAsksAndEndsTheProgramOnYes()
+        public void ExitAsksAndEndsTheProgramOnYes()
         {
             Process program = StartProgram();
             Exit(Window("Q-Metering M-bus Readout V1.0"), "Warning");
@@ -69,7 +69,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J2_LanguageClickSavesTheOtherLanguageAndRestarts()
+        public void LanguageClickSavesTheOtherLanguageAndRestarts()
         {
             Process program = StartProgram();
             string english = Window("Q-Metering M-bus Readout V1.0");

@@ -15,7 +15,7 @@ namespace JALLETEC.Tests
         private const string Meters = "1 12345678 ABC 1 07 energy=52 volume=12345 flow=215\n0 12345699 XYZ 2 04 energy=9 volume=777\n";
 
         [Fact]
-        public void J18_ReadAllByPrimaryAndBySerialNumber()
+        public void ReadAllByPrimaryAndBySerialNumber()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -50,7 +50,7 @@ namespace JALLETEC.Tests
         }
     
         [Fact]
-        public void J19_ReadSelectedReadsOnlyTheSelectedMeters()
+        public void ReadSelectedReadsOnlyTheSelectedMeters()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -78,7 +78,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J20_ReadByPrimaryAddressRefusesAddressesOutside1To250()
+        public void ReadByPrimaryAddressRefusesAddressesOutside1To250()
         {
             using (MeterLine line = new MeterLine(Meters))
             {
@@ -115,7 +115,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J21_CancelStopsTheRunningRead()
+        public void CancelStopsTheRunningRead()
         {
             using (MeterLine line = new MeterLine(Meters))
             {

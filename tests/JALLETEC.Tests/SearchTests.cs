@@ -35,7 +35,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J28_WildcardSearchFindsEveryMeterAndClearsTheListFirst()
+        public void WildcardSearchFindsEveryMeterAndClearsTheListFirst()
         {
             using (MeterLine line = new MeterLine(Meters()))
             {
@@ -54,7 +54,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J29_OpenPortSearchFindsEveryMeterAndKeepsTheList()
+        public void OpenPortSearchFindsEveryMeterAndKeepsTheList()
         {
             using (MeterLine line = new MeterLine(Meters()))
             {

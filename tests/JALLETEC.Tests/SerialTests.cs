@@ -66,7 +66,7 @@ namespace JALLETEC.Tests
         private static byte[] LongFrame = { 0x68, 0x03, 0x03, 0x68, 0x08, 0x01, 0x72, 0x7B, 0x16 };
 
         [Fact]
-        public void J35_AcknowledgementShortAndLongFrames()
+        public void AcknowledgementShortAndLongFrames()
         {
             Assert.Equal(new byte[] { 0xE5 }, Exchange(0xE5));
             Assert.Equal(new byte[] { 0x10, 0x08, 0x01, 0x09, 0x16 }, Exchange(0x10, 0x08, 0x01, 0x09, 0x16));

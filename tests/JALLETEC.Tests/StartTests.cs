@@ -11,7 +11,7 @@ namespace JALLETEC.Tests
     public class StartTests
     {
         [Fact]
-        public void J1_OpeningShowsMainWindowInEnglish()
+        public void OpeningShowsMainWindowInEnglish()
         {
             using (MeterLine line = new MeterLine("1 12345678 ABC 1 07 volume=1"))
             {
@@ -41,7 +41,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J1_MainWindowInTurkish()
+        public void MainWindowInTurkish()
         {
             Ui.Run(0, form =>
             {
@@ -54,7 +54,7 @@ namespace JALLETEC.Tests
         }
     
         [Fact]
-        public void J4_WebsiteClickShowsWhyTheLinkCouldNotBeOpened()
+        public void WebsiteClickShowsWhyTheLinkCouldNotBeOpened()
         {
             Ui.Run(1, async form =>
             {
@@ -65,7 +65,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J5_RefreshPortsListsANewPort()
+        public void RefreshPortsListsANewPort()
         {
             Ui.Run(1, form =>
             {
@@ -79,7 +79,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J6_TestPortReportsOpenedOrGone()
+        public void TestPortReportsOpenedOrGone()
         {
             Ui.Run(1, form =>
             {
@@ -104,7 +104,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J7_OptionBoxesChangeColour()
+        public void OptionBoxesChangeColour()
         {
             Ui.Run(1, form =>
             {
@@ -121,7 +121,7 @@ namespace JALLETEC.Tests
         }
 
         [Fact]
-        public void J8_TryCountAndWaitTimeTakeDigitsSnapBackAndAreSaved()
+        public void TryCountAndWaitTimeTakeDigitsSnapBackAndAreSaved()
         {
             Ui.Run(1, form =>
             {

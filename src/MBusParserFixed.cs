@@ -55,13 +55,13 @@ namespace JALLETEC
 
             // After the second 0x68 come C at +4, A at +5 and CI at +6.
             int Addr = rxBuffer[startSignatureIndex + 5];
-            byte Key1 = rxBuffer[startSignatureIndex + 6];
+            byte CiField = rxBuffer[startSignatureIndex + 6];
             string IdNo = "", Man = "", Version = "", Medium = "", AccessNo = "", Status = "", Signature = "";
 
             int offset = startSignatureIndex + 7;
 
             // 0x72 is the CI value for variable data with the 12-byte fixed header read below.
-            if (Key1 == 114) // 72
+            if (CiField == 114) // 72
             {
                 // The identification number arrives least significant byte first, so the bytes are
                 // reversed. For example, bytes 78 56 34 12 give "12345678".
@@ -80,7 +80,7 @@ namespace JALLETEC
             int dataBytes = rxBuffer[startSignatureIndex + 1];
             // The first data record starts after 4 start bytes, C, A, CI and, with CI 0x72, the
             // 12-byte header: 4 + 3 + 12 = 19. Without that header it starts right after CI.
-            int DataArea = startSignatureIndex + (Key1 == 114 ? 19 : 7);
+            int DataArea = startSignatureIndex + (CiField == 114 ? 19 : 7);
             int RecordNo = 1;
 
             // Each pass reads one record: DIF, DIFEs, VIF, VIFEs, then the data. A record may
@@ -96,7 +96,7 @@ namespace JALLETEC
                 int baseTariffShift = 0;
                 long Device = 0;
                 
-                int calculatedBit0_2 = 0;
+                int baseDeviceShift = 0;
 
                 int[,] DIF = Local_DIF_Find(rxBuffer[DataArea]);
 
@@ -133,11 +133,11 @@ namespace JALLETEC
                         // tariff 1.
                         StorageNo |= (long)(extByte & 0x0F) << baseStorageNoShift;
                         Tariff |= (long)((extByte & 0x30) >> 4) << baseTariffShift;
-                        Device |= (long)((extByte & 0x40) >> 6) << calculatedBit0_2;
+                        Device |= (long)((extByte & 0x40) >> 6) << baseDeviceShift;
                         
                         baseStorageNoShift += 4;
                         baseTariffShift += 2;
-                        calculatedBit0_2 += 1;
+                        baseDeviceShift += 1;
                     }
                     DataArea += maxext + 1;
                 }

@@ -68,7 +68,7 @@ namespace JALLETEC
             this.picCalis = new DevExpress.XtraEditors.SimpleButton();
             this.picBosta = new DevExpress.XtraEditors.SimpleButton();
             this.ekleToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.çıkartToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.sonaEkleToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.readSlave = new System.Windows.Forms.ToolStripMenuItem();
             this.readPrimaryAddrToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.deleteSlaveToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -347,14 +347,14 @@ namespace JALLETEC
             this.lblStatusIdle.AutoSize = true;
             // contextMenuStrip1
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-                this.ekleToolStripMenuItem, this.çıkartToolStripMenuItem, this.readSlave, this.readPrimaryAddrToolStripMenuItem, this.deleteSlaveToolStripMenuItem, this.clearSlavesToolStripMenuItem, this.sNDNKEToAddrToolStripMenuItem, this.sNDNKEToAllToolStripMenuItem, this.applicationResetToAddrToolStripMenuItem, this.applicationResetToAllToolStripMenuItem, this.setAddrViaIDToolStripMenuItem, this.setIDViaAddrToolStripMenuItem });
+                this.ekleToolStripMenuItem, this.sonaEkleToolStripMenuItem, this.readSlave, this.readPrimaryAddrToolStripMenuItem, this.deleteSlaveToolStripMenuItem, this.clearSlavesToolStripMenuItem, this.sNDNKEToAddrToolStripMenuItem, this.sNDNKEToAllToolStripMenuItem, this.applicationResetToAddrToolStripMenuItem, this.applicationResetToAllToolStripMenuItem, this.setAddrViaIDToolStripMenuItem, this.setIDViaAddrToolStripMenuItem });
             this.contextMenuStrip1.Name = "contextMenuStrip1";
             this.ekleToolStripMenuItem.Name = "ekleToolStripMenuItem";
             this.ekleToolStripMenuItem.Text = "Insert Meter Above";
             this.ekleToolStripMenuItem.Click += new System.EventHandler(this.ekleToolStripMenuItem_Click);
-            this.çıkartToolStripMenuItem.Name = "çıkartToolStripMenuItem";
-            this.çıkartToolStripMenuItem.Text = "Add Meter at End";
-            this.çıkartToolStripMenuItem.Click += new System.EventHandler(this.çıkartToolStripMenuItem_Click);
+            this.sonaEkleToolStripMenuItem.Name = "sonaEkleToolStripMenuItem";
+            this.sonaEkleToolStripMenuItem.Text = "Add Meter at End";
+            this.sonaEkleToolStripMenuItem.Click += new System.EventHandler(this.sonaEkleToolStripMenuItem_Click);
             this.readSlave.Name = "readSlave";
             this.readSlave.Text = "Read Selected Meters";
             this.readSlave.Click += new System.EventHandler(this.readSlave_Click);

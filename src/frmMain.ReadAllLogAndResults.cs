@@ -116,9 +116,9 @@ namespace JALLETEC
                         });
 
                         // An empty, non-numeric or non-positive baud cell reads at 2400.
-                        int cb = 2400;
+                        int baudRate = 2400;
                         string baudStr = Convert.ToString(row[baudColumnName]);
-                        if (!int.TryParse(baudStr, out cb) || cb <= 0) cb = 2400;
+                        if (!int.TryParse(baudStr, out baudRate) || baudRate <= 0) baudRate = 2400;
 
                         // A row needs a port, and either a positive primary address or a serial
                         // number. Only rows that fail take the early exit and refresh themselves,
@@ -150,7 +150,7 @@ namespace JALLETEC
                         SerialCommunication sc = new SerialCommunication();
 
                         // This is M-Bus line framing: 8 data bits, even parity, one stop bit.
-                        using (SerialPort port = new SerialPort(portName, cb, Parity.Even, 8, StopBits.One))
+                        using (SerialPort port = new SerialPort(portName, baudRate, Parity.Even, 8, StopBits.One))
                         {
                             try
                             {

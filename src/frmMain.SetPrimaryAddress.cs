@@ -308,14 +308,14 @@ namespace JALLETEC
                                             }
                                         }
                                     }
-                                    catch (Exception exEx)
+                                    catch (Exception exSend)
                                     {
                                         // An exception's text replaces the last failure message,
                                         // so a later try's outcome overwrites it.
-                                        sonHataMesaji = exEx.Message;
+                                        sonHataMesaji = exSend.Message;
                                         progress.Report(() => {
-                                            if (Settings.Default.language == 0) LogHaberlesme(rchHexKod, $"Deneme {deneme} Hatası: {exEx.Message}", null, System.Drawing.Color.Red);
-                                            else LogHaberlesme(rchHexKod, $"Try Count {deneme} Error: {exEx.Message}", null, System.Drawing.Color.Red);
+                                            if (Settings.Default.language == 0) LogHaberlesme(rchHexKod, $"Deneme {deneme} Hatası: {exSend.Message}", null, System.Drawing.Color.Red);
+                                            else LogHaberlesme(rchHexKod, $"Try Count {deneme} Error: {exSend.Message}", null, System.Drawing.Color.Red);
                                         });
                                     }
 

@@ -47,7 +47,7 @@ namespace JALLETEC
         private GridView gridView1;
         private ContextMenuStrip contextMenuStrip1;
         private ToolStripMenuItem ekleToolStripMenuItem;
-        private ToolStripMenuItem çıkartToolStripMenuItem;
+        private ToolStripMenuItem sonaEkleToolStripMenuItem;
         private ToolStripMenuItem readSlave;
         private ToolStripMenuItem deleteSlaveToolStripMenuItem;
         private ToolStripMenuItem clearSlavesToolStripMenuItem;
@@ -427,7 +427,7 @@ namespace JALLETEC
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void çıkartToolStripMenuItem_Click(object sender, EventArgs e)
+        private void sonaEkleToolStripMenuItem_Click(object sender, EventArgs e)
         {
             DataTable dt = gridControl1.DataSource as DataTable;
             if (dt == null) return;

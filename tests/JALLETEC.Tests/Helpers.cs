@@ -178,7 +178,7 @@ namespace JALLETEC.Tests
         /// </summary>
         public static DataRow AddMeter(frmMain form, string primary, string serial, string port)
         {
-            Click(form, "çıkartToolStripMenuItem");
+            Click(form, "sonaEkleToolStripMenuItem");
             DataTable list = List(form);
             DataRow row = list.Rows[list.Rows.Count - 1];
             row[1] = primary;

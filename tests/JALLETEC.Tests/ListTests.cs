@@ -70,8 +70,8 @@ namespace JALLETEC.Tests
         {
             Ui.Run(1, form =>
             {
-                Ui.Click(form, "çıkartToolStripMenuItem");
-                Ui.Click(form, "çıkartToolStripMenuItem");
+                Ui.Click(form, "sonaEkleToolStripMenuItem");
+                Ui.Click(form, "sonaEkleToolStripMenuItem");
 
                 Assert.Equal(2, Ui.List(form).Rows.Count);
                 Assert.Equal("00000000", Ui.List(form).Rows[1]["Serial No"]);

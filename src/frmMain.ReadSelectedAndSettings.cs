@@ -140,7 +140,8 @@ namespace JALLETEC
                         // without one, secondary addressing needs a serial number.
                         if (string.IsNullOrEmpty(portName) || (primaryAdres <= 0 && string.IsNullOrEmpty(serialNo)))
                         {
-                            string hataMesaji = Localizations.Localization.msg18;                            progress.Report(() => 
+                            string hataMesaji = Localizations.Localization.msg18;
+                            progress.Report(() => 
                             {
                                 row[dataColumnName] = hataMesaji;
                                 DataRow detayRow = dtDetay.NewRow();
@@ -369,7 +370,8 @@ namespace JALLETEC
                                 if (!basarili && !token.IsCancellationRequested)
                                 {
                                     progress.Report(() =>
-                                    {                                row[dataColumnName] = sonHataMesaji; 
+                                    {
+                                        row[dataColumnName] = sonHataMesaji; 
                                         DataRow detayRow = dtDetay.NewRow();
                                         detayRow["Location"] = locationStr;
                                         detayRow["ID-no."] = primaryAdres > 0 ? "Addr: " + primaryAdres : serialNo;

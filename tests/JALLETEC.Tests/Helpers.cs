@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Views.Grid;
 using JALLETEC.Localizations;
 using Xunit;
 
@@ -25,7 +24,6 @@ namespace JALLETEC.Tests
     static class Ui
     {
         private static Control host;
-        private static bool warmedUp;
 
         static Ui()
         {
@@ -94,20 +92,6 @@ namespace JALLETEC.Tests
 
         public static void Run(int language, Func<frmMain, Task> body)
         {
-            if (!warmedUp)
-            {
-                // The meter jobs skip a row whose grid lookup waits more than 50 ms for the UI
-                // thread, so painting and the lookups are compiled once before the first test.
-                warmedUp = true;
-                Run(1, form =>
-                {
-                    AddMeter(form, "1", "", "");
-                    form.Refresh();
-                    GridView view = (GridView)Get<GridControl>(form, "gridControl1").MainView;
-                    view.GetRowCellValue(0, view.GetVisibleColumn(0));
-                    return Task.FromResult(view.GetDataRow(0));
-                });
-            }
             OnUi(async () =>
             {
                 UseLanguage(language);

@@ -83,7 +83,7 @@ namespace JALLETEC
 
             // The Progress is created on the UI thread, so each Report callback is posted back to
             // that thread. The worker does not wait for the callback to run.
-            var progress = new Progress<Action>(action => action());
+            IProgress<Action> progress = new Progress<Action>(action => action());
 
             try
             {
@@ -134,7 +134,7 @@ namespace JALLETEC
                             if (Settings.Default.language == 0) hataMesaji = "Geçersiz ID/Bilgi!";
                             else hataMesaji = "Invalid ID/Information!";
 
-                            ((IProgress<Action>)progress).Report(() =>
+                            progress.Report(() =>
                             {
                                 row[dataColumnName] = hataMesaji;
                                 DataRow detailRow = dtDetay.NewRow();
@@ -176,7 +176,7 @@ namespace JALLETEC
                                 {
                                     if (token.IsCancellationRequested) break;
 
-                                    ((IProgress<Action>)progress).Report(() => 
+                                    progress.Report(() => 
                                     { 
                                         if (Settings.Default.language == 0)
                                         {
@@ -208,7 +208,7 @@ namespace JALLETEC
                                         // A short frame is sent to the primary address to confirm
                                         // the meter answers before its ID is changed.
                                         byte[] requestFrame = MBusFrameBuilder.CreateShortFrame(0x7B, primaryId);
-                                        ((IProgress<Action>)progress).Report(() => 
+                                        progress.Report(() => 
                                         { 
                                             if (Settings.Default.language == 0) LogHaberlesme(rchHexKod, $"TX-buffer (Sorgu Deneme {deneme}):", requestFrame, Color.Blue); 
                                             else LogHaberlesme(rchHexKod, $"TX-buffer (Query Try Count {deneme}):", requestFrame, Color.Blue);
@@ -218,7 +218,7 @@ namespace JALLETEC
                                         
                                         if (rawDataPacket != null && rawDataPacket.Length > 0)
                                         {
-                                            ((IProgress<Action>)progress).Report(() => 
+                                            progress.Report(() => 
                                             { 
                                                 if (Settings.Default.language == 0) LogHaberlesme(rchHexKod, $"RX-buffer (Sorgu Deneme {deneme}):", rawDataPacket, Color.Green); 
                                                 else LogHaberlesme(rchHexKod, $"RX-buffer (Query Try Count {deneme}):", rawDataPacket, Color.Green);
@@ -289,14 +289,14 @@ namespace JALLETEC
                                             setSecondaryFrame[17] = checkSum;
                                             setSecondaryFrame[18] = 0x16;
 
-                                            ((IProgress<Action>)progress).Report(() => 
+                                            progress.Report(() => 
                                             { 
                                                 LogHaberlesme(rchHexKod, $"TX-buffer (Set ID):", setSecondaryFrame, Color.Blue); 
                                             });
 
                                             byte[] setSecondaryResponse = serialComm.SendAndReceiveData(port, setSecondaryFrame);
 
-                                            ((IProgress<Action>)progress).Report(() => 
+                                            progress.Report(() => 
                                             { 
                                                 LogHaberlesme(rchHexKod, $"RX-buffer (Set ID):", setSecondaryResponse, Color.Green); 
                                             });
@@ -310,7 +310,7 @@ namespace JALLETEC
                                             // reply is treated as a failure and retried.
                                             if (setSecondaryResponse != null && setSecondaryResponse[0] == 0xE5)
                                             {
-                                                ((IProgress<Action>)progress).Report(() => {
+                                                progress.Report(() => {
                                                     if (Settings.Default.language == 0) row[dataColumnName] = "BAŞARILI";
                                                     else row[dataColumnName] = "SUCCESSFUL";
                                                     DataRow detailRow = dtDetay.NewRow();
@@ -344,7 +344,7 @@ namespace JALLETEC
                                         // no later try succeeds, and the loop goes on to the next
                                         // try.
                                         sonHataMesaji = exLoop.Message;
-                                        ((IProgress<Action>)progress).Report(() => 
+                                        progress.Report(() => 
                                         { 
                                             if (Settings.Default.language == 0) LogHaberlesme(rchHexKod, $"Deneme {deneme} Hatası: {exLoop.Message}", null, Color.Red); 
                                             else LogHaberlesme(rchHexKod, $"Try Count {deneme} Error: {exLoop.Message}", null, Color.Red);
@@ -362,7 +362,7 @@ namespace JALLETEC
                                 // interrupted.
                                 if (!setSuccess && !token.IsCancellationRequested)
                                 {
-                                    ((IProgress<Action>)progress).Report(() =>
+                                    progress.Report(() =>
                                     {
                                         row[dataColumnName] = sonHataMesaji;
                                         DataRow detailRow = dtDetay.NewRow();
@@ -382,7 +382,7 @@ namespace JALLETEC
                                 // failure to open the port, and reports them as a connection
                                 // error.
                                 string hataStr = exHata.Message;
-                                ((IProgress<Action>)progress).Report(() => 
+                                progress.Report(() => 
                                 { 
                                     row[dataColumnName] = hataStr; 
                                     DataRow detailRow = dtDetay.NewRow(); 
@@ -401,7 +401,7 @@ namespace JALLETEC
                                 if (port.IsOpen) port.Close();
                             }
 
-                            ((IProgress<Action>)progress).Report(() => 
+                            progress.Report(() => 
                             { 
                                 gridView1.RefreshRow(rowHandle); 
                                 gridView1.BestFitColumns(); 

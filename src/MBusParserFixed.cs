@@ -204,7 +204,7 @@ namespace JALLETEC
                         // becomes 12.345. ToString uses the current culture, so tr-TR prints
                         // "12,345".
                         long value = Local_Convert_HEX_to_INT(false, dizi, x);
-                        mBusDataRecord.ValueString = ((double)value * VIF_carpan).ToString();
+                        mBusDataRecord.ValueString = (value * VIF_carpan).ToString();
                     }
                     else
                     {

@@ -112,11 +112,8 @@ namespace JALLETEC
                         // row. That meter is skipped without a result entry.
                         if (row == null) continue;
 
-                        string serialNoRaw = Convert.ToString(row[serialColumnName]);
-                        string serialNo = serialNoRaw != null ? serialNoRaw.Trim() : string.Empty;
-
-                        string portNameRaw = Convert.ToString(row[portColumnName]);
-                        string portName = portNameRaw != null ? portNameRaw.Trim() : string.Empty;
+                        string serialNo = Convert.ToString(row[serialColumnName])?.Trim() ?? string.Empty;
+                        string portName = Convert.ToString(row[portColumnName])?.Trim() ?? string.Empty;
 
                         // A missing column or a cell that is not a number gives -1, which the range
                         // check below refuses.
